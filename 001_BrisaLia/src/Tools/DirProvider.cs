@@ -59,7 +59,7 @@ namespace BrisaLia.Tools
         {
             get
             {
-                if( _current == null ) throw new Exception( $"{nameof( PathFactory )}.SetProvider() not called!" );
+                if( _current == null ) throw new Exception( $"{nameof( DirProvider )}.SetProvider() not called!" );
 
                 return _current;
             }

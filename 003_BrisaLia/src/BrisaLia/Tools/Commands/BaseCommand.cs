@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Belmeto.CommandLine;
-using BrisaLia.ServerValidation;
 using System.Runtime.Remoting;
 using System.Reflection;
 using BrisaLia.Cryptography;
@@ -8,9 +7,7 @@ using log4net;
 using Belmeto.Configuration;
 using Belmeto;
 using BrisaLia;
-using BrisaLia.Configuration;
 using BrisaLia.Tools.Configuration;
-using BrisaLia.Configuration.JsonConfigs;
 
 namespace BrisaLia.Tools.Commands
 {

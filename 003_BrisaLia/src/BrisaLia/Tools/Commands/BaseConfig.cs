@@ -3,11 +3,9 @@ using System.Linq;
 using log4net;
 using Newtonsoft.Json;
 using Belmeto.Configuration;
-using BrisaLia.Common;
 using BrisaLia.Cryptography;
 using BrisaLia.Tools.Configuration;
 using BrisaLia.Tools;
-using BrisaLia.Configuration.JsonConfigs;
 
 namespace BrisaLia.Tools.Commands
 {

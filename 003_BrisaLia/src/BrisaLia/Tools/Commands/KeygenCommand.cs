@@ -5,7 +5,6 @@ using BrisaLia.Cryptography;
 using System.Security.Cryptography;
 using BrisaLia.Tools.Diagnostics;
 using Belmeto.Diagnostics;
-using BrisaLia.Configuration;
 
 namespace BrisaLia.Tools.Commands
 {
