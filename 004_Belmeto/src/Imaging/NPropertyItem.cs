@@ -19,6 +19,7 @@ namespace Belmeto.Imaging
         {
             Bytes = 1,
             String = 2,
+            ASCII = 2,
             UInt16 = 3,
             UInt32 = 4,
             Int32 = 7

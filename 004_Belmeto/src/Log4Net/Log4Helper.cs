@@ -29,7 +29,7 @@ namespace Belmeto.Log4Net
         /// </summary>
         public static void AutoConfigure(bool isDebugMode)
         {
-            string dir = EntryAssembly.Location?.FullName;
+            string dir = EntryAssembly.Location?.DirectoryName;
             bool configured = false;
             if (dir != null)
             {

@@ -1,6 +1,6 @@
 using Belmeto;
 using Belmeto.Imaging;
-using Belmeto.Imaging.QRCoder;
+using QRCoder;
 using Belmeto.Text;
 using Newtonsoft.Json;
 using log4net;
@@ -87,10 +87,11 @@ namespace Belmeto.Sys.Security {
                 QRCodeGenerator.ECCLevel.H,
                 false);
 
-            Bitmap qrCodeImage = qrCodeData.GetGraphic(
+            Bitmap qrCodeImage = new QRCode(qrCodeData).GetGraphic(
                 PixelsPerModule,
                 Color.Black,
-                Color.White);
+                Color.White,
+                true);
 
             DrawOverlay(qrCodeImage);
 
