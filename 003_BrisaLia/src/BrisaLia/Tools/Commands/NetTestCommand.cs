@@ -108,9 +108,10 @@ namespace BrisaLia.Tools.Commands
             using (var tf = new TempFile())
             {
                 Log.DebugFormat("Create file {0}", tf.FileName);
-                // File.WriteAllText writes UTF-8 without a byte order mark, so each accented
-                // character takes more than one byte.
-                File.WriteAllText(tf.FileName, "Árvíztűrő Tükörfúrógép");
+                // FileUploader accepts only zip files, so the text goes into a zip entry (UTF-8
+                // without a byte order mark, so each accented character takes more than one byte).
+                using (var zip = new System.IO.Compression.ZipArchive(File.Create(tf.FileName), System.IO.Compression.ZipArchiveMode.Create))
+                using (var entry = new StreamWriter(zip.CreateEntry("nettest.txt").Open())) entry.Write("Árvíztűrő Tükörfúrógép");
                 var fileInfo = new FileInfo(tf.FileName);
                 Log.Debug("Uploader test...");
                 // A default key that is not loaded from a file throws here, and Run counts that as
