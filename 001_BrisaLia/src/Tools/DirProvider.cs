@@ -109,17 +109,16 @@ namespace BrisaLia.Tools
 
 
         /// <summary>
-        /// A name is the part before the last '-', lowercased and deduplicated: "Abc-private.pem"
-        /// and "abc-public.pem" give one name, "abc". A file named "-private.pem" gives an empty
-        /// name and is dropped.
+        /// A name is the part before the last '-', in its own case, deduplicated ignoring case:
+        /// "Abc-private.pem" and "abc-public.pem" give one name, "Abc". A file named "-private.pem"
+        /// gives an empty name and is dropped.
         /// </summary>
         public string[] GetKeyNames()
         {
             return GetKeyFiles()
                    .Select( fi => fi.Name.Substring( 0, fi.Name.LastIndexOf( "-", StringComparison.Ordinal ) ) )
                    .Where( s => s.Length > 0 )
-                   .Select( s => s.ToLower() )
-                   .Distinct()
+                   .Distinct( StringComparer.OrdinalIgnoreCase )
                    .ToArray();
         }
 
