@@ -34,7 +34,9 @@ int QueryPerformanceCounter(int64_t *count)
 
 unsigned int GetConsoleOutputCP(void)
 {
-    return 65001; /* UTF-8 */
+    /* US-ASCII: Mono's UTF-8 encodings would start every output with a byte order mark; non-ASCII
+       characters of console log lines show as '?' (debug.log keeps them). */
+    return 20127;
 }
 
 intptr_t GetStdHandle(int32_t std_handle)
