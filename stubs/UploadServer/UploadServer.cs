@@ -110,7 +110,7 @@ namespace UploadServer
             if( string.IsNullOrWhiteSpace( tenant ) == string.IsNullOrWhiteSpace( city ) )
                 throw new ArgumentException( "Either tenant or city is required!" );
 
-            var token = tenant != null
+            var token = !string.IsNullOrWhiteSpace( tenant )
                 ? ServerToken.CreateByTenant( Guid.ParseExact( tenant, "D" ), key.Name )
                 : ServerToken.CreateByCity( city, key.Name );
 
@@ -136,11 +136,13 @@ namespace UploadServer
                     throw new UnauthorizedAccessException( "Bad signature" );
             }
 
-            var file = new FileInfo( Path.Combine( Store.FullName, $"{token.KeyName}_{token.City ?? token.Tenant.ToString( "D" )}_{type}_{value:N}.zip" ) );
+            // The city and the type come from the caller, so characters a file name cannot hold become '_'.
+            var name = $"{token.KeyName}_{token.City ?? token.Tenant.ToString( "D" )}_{type}_{value:N}.zip";
+            var file = new FileInfo( Path.Combine( Store.FullName, string.Concat( name.Select( c => Path.GetInvalidFileNameChars().Contains( c ) ? '_' : c ) ) ) );
 
             using( var fs = file.Create() ) body.CopyTo( fs );
 
-            return new UploadResponse( true, file.Name );
+            return new UploadResponse( true, file.Name ) { App = typeof( Server ).Assembly.GetName().FullName };
         }
 
         private KeyPath FindKey( string thumbprint )

@@ -163,17 +163,26 @@ namespace BrisaLia.Tools.Commands
 
         protected virtual void Validation()
         {
-            // Key resolution runs before tenant resolution, and both run before the file check. A
-            // missing key is therefore reported ahead of a missing file.
-            BaseConfig.Instance.HandleKeyNameValidation( this );
-            BaseConfig.Instance.HandleTenantValidation( this );
+            try
+            {
+                // Key resolution runs before tenant resolution, and both run before the file check. A
+                // missing key is therefore reported ahead of a missing file.
+                BaseConfig.Instance.HandleKeyNameValidation( this );
+                BaseConfig.Instance.HandleTenantValidation( this );
 
-            File = new FileInfo( FilePath );
-            if( !File.Exists )
-                throw new FileNotFoundException( "File does not exist!", File.FullName );
+                File = new FileInfo( FilePath );
+                if( !File.Exists )
+                    throw new FileNotFoundException( "File does not exist!", File.FullName );
 
-            // Uploading requires the private half, because the upload is signed.
-            RSAKeyPair.Default.AssertPrivate();
+                // Uploading requires the private half, because the upload is signed.
+                RSAKeyPair.Default.AssertPrivate();
+            }
+            catch( Exception ex )
+            {
+                // A check that fails before Run leaves its error in the result file too.
+                WriteResult( ex.Message, Debug ? ex.StackTrace : "No detail." );
+                throw;
+            }
         }
 
         private void WriteResult(string message, string messageDetail)

@@ -140,14 +140,23 @@ namespace BrisaLia.Tools.Commands
 
 		protected virtual void Validation()
 		{
-			// Key resolution must precede tenant checks and AssertPrivate, since it sets
-			// RSAKeyPair.Default.
-			BaseConfig.Instance.HandleKeyNameValidation(this);
-			BaseConfig.Instance.HandleTenantValidation(this);
-			File = new FileInfo(FilePath);
-			if (!File.Exists) throw new FileNotFoundException("File does not exist!", File.FullName);
-			// Upload signs the file, so the private half must be present.
-			RSAKeyPair.Default.AssertPrivate();
+			try
+			{
+				// Key resolution must precede tenant checks and AssertPrivate, since it sets
+				// RSAKeyPair.Default.
+				BaseConfig.Instance.HandleKeyNameValidation(this);
+				BaseConfig.Instance.HandleTenantValidation(this);
+				File = new FileInfo(FilePath);
+				if (!File.Exists) throw new FileNotFoundException("File does not exist!", File.FullName);
+				// Upload signs the file, so the private half must be present.
+				RSAKeyPair.Default.AssertPrivate();
+			}
+			catch (Exception ex)
+			{
+				// A check that fails before Run leaves its error in the result file too.
+				WriteResult(ex.Message, Debug ? ex.StackTrace : "No detail.");
+				throw;
+			}
 		}
 
 		private void WriteResult(string message, string messageDetail)
