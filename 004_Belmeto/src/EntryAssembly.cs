@@ -19,9 +19,10 @@ namespace Belmeto {
         }
 
         /// <summary>
-        /// Simple name of the entry assembly, e.g. "BrisaLia.Tools"; null when there is none.
+        /// Simple name of the entry assembly, e.g. "BrisaLia.Tools"; without one (a native or test
+        /// host), the friendly name of the application domain.
         /// </summary>
-        public static string Name => Assembly.GetEntryAssembly()?.GetName().Name;
+        public static string Name => Assembly.GetEntryAssembly()?.GetName().Name ?? AppDomain.CurrentDomain.FriendlyName;
 
         /// <summary>
         /// A file beside the entry assembly; without one, beside the application base folder.

@@ -11,7 +11,7 @@ namespace Belmeto.Imaging {
         /// <summary>
         /// The control's bottom edge is anchored to the bottom edge of its owner;
         /// </summary>
-        Bottom = 0,
+        Bottom = 8,
 
         /// <summary>
         /// The control's left edge is anchored to the left edge of its owner; 
@@ -21,12 +21,12 @@ namespace Belmeto.Imaging {
         /// <summary>
         /// The control is docked to no edge of its owner;
         /// </summary>
-        None = 2,
+        None = 0,
 
         /// <summary>
         /// The control's right edge is anchored to the right edge of its owner;
         /// </summary>
-        Right = 3,
+        Right = 2,
 
         /// <summary>
         /// The control's top edge is anchored to the top edge of its owner.

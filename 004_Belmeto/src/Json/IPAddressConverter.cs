@@ -8,7 +8,7 @@ namespace Belmeto.Json
     {
         public override bool CanConvert(Type objectType)
         {
-            return objectType == typeof(IPAddress);
+            return typeof(IPAddress).IsAssignableFrom(objectType);
         }
 
         /// <summary>

@@ -50,11 +50,11 @@ namespace Belmeto.Net.Headers
                 raw.AppendLine(line);
             }
             // Remove crlf
-            if (raw.Length >= 2)
+            if (raw.Length >= Environment.NewLine.Length)
             {
                 // Drops the trailing newline that AppendLine added after the last line, so "a"
-                // then the boundary yields "a". This assumes a two-char line ending.
-                raw.Length -= 2;
+                // then the boundary yields "a".
+                raw.Length -= Environment.NewLine.Length;
             }
             return new ParseResult(raw.ToString()) { IsEof = isEof, EndLine = endLine };
         }

@@ -95,6 +95,13 @@ namespace Belmeto.Sys.Security {
 
             DrawOverlay(qrCodeImage);
 
+            // libgdiplus (Mono) refuses property items on a bitmap drawn in memory but takes them on a
+            // decoded one, so the image passes through PNG once; the stream stays open with the bitmap.
+            var png = new MemoryStream();
+            qrCodeImage.Save(png, ImageFormat.Png);
+            qrCodeImage.Dispose();
+            qrCodeImage = new Bitmap(png);
+
             string txt = JsonConvert.SerializeObject(
                 new { User = "morwen", Data = new { SecretKeyBase32, Identity, qrCodeLink } });
 

@@ -254,7 +254,7 @@ namespace Belmeto.Sys.Security {
                 }
 
                 var res = UIFunc(Info);
-                TOTPMemCache.SetActive(Info, res);
+                TOTPCacheHelper.SetActive(Info, res);
                 return res;
             }
             finally {
