@@ -21,7 +21,7 @@ namespace Belmeto.CommandLine
         #region Constructors
 
         /// <param name="commandLine">The whole command line; its first word is the program path.</param>
-        /// <param name="writeLogo">Start the usage text with the program name and version.</param>
+        /// <param name="writeLogo">Start the output with the program name, version and the command's ApplicationName.</param>
         /// <param name="availableCommands">Command types, each with a parameterless constructor.</param>
         public CommandLineAutorun(string commandLine, bool writeLogo, params Type[] availableCommands)
         {
@@ -48,13 +48,18 @@ namespace Belmeto.CommandLine
             else
             {
                 var defaults = availableCommands.Where(t => CommandLineUsage.GetVerb(t) == null).ToList();
-                if (defaults.Count != 1)
-                {
-                    WriteError(first == null ? "No command given." : $"Unknown command '{first}'.");
-                    WriteUsage(program, writeLogo, availableCommands);
-                    return;
-                }
-                command = defaults[0];
+                command = defaults.Count == 1 ? defaults[0] : null;
+            }
+
+            if (writeLogo)
+            {
+                CommandLineUsage.WriteLogo(Console.Out, command == null ? null : CommandLineUsage.GetApplicationName(command), availableCommands[0].Assembly);
+            }
+            if (command == null)
+            {
+                WriteError(first == null ? "No command given." : $"Unknown command '{first}'.");
+                WriteUsage(program, availableCommands);
+                return;
             }
 
             var instance = Activator.CreateInstance(command, true);
@@ -65,7 +70,7 @@ namespace Belmeto.CommandLine
             catch (CommandLineException ex)
             {
                 WriteError(ex.Message);
-                WriteUsage(program, writeLogo, command);
+                WriteUsage(program, command);
                 return;
             }
 
@@ -119,14 +124,8 @@ namespace Belmeto.CommandLine
             }
         }
 
-        private static void WriteUsage(string program, bool writeLogo, params Type[] commands)
+        private static void WriteUsage(string program, params Type[] commands)
         {
-            Console.WriteLine();
-            if (writeLogo)
-            {
-                var applicationName = commands.Length == 1 ? CommandLineUsage.GetApplicationName(commands[0]) : null;
-                CommandLineUsage.WriteLogo(Console.Out, applicationName, commands[0].Assembly);
-            }
             if (commands.Length > 1)
             {
                 Console.WriteLine($"Usage: {program} <command> [options]");
