@@ -2,7 +2,9 @@
  * Stand-in for the two Windows Kernel32.dll timing calls that Belmeto's PerformanceCounter and
  * PerformanceCounterMeasure P/Invoke (QueryPerformanceFrequency, QueryPerformanceCounter), for
  * Mono off Windows. Built into libkernel32stub.so by Belmeto.csproj; Belmeto.dll.config maps
- * "Kernel32.dll" to it. The counter is CLOCK_MONOTONIC in nanoseconds, so the frequency is 1e9.
+ * "Kernel32.dll" to it. The counter is CLOCK_MONOTONIC in 100 ns units, so the frequency is 1e7, as
+ * on current Windows and as Mono's Stopwatch: PerformanceCounters.Add's TimeSpan and Stopwatch
+ * overloads pass their ticks through unchanged and agree with PerformanceCounterMeasure.
  * Both return a Win32 BOOL: nonzero on success.
  */
 #include <stdint.h>
@@ -10,7 +12,7 @@
 
 int QueryPerformanceFrequency(int64_t *frequency)
 {
-    *frequency = 1000000000LL;
+    *frequency = 10000000LL;
     return 1;
 }
 
@@ -19,7 +21,7 @@ int QueryPerformanceCounter(int64_t *count)
     struct timespec ts;
     if (clock_gettime(CLOCK_MONOTONIC, &ts) != 0)
         return 0;
-    *count = (int64_t)ts.tv_sec * 1000000000LL + ts.tv_nsec;
+    *count = (int64_t)ts.tv_sec * 10000000LL + ts.tv_nsec / 100;
     return 1;
 }
 

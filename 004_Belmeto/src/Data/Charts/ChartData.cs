@@ -115,7 +115,7 @@ namespace Belmeto.Data.Charts
 			var data  = string.Join(",", this.Values);
 
 			target.Add("chds", "a");
-			target.Add("chxl", $"1:{xAxis}");
+			target.Add("chxl", $"1:|{xAxis}");
 			target.Add("chd",  $"t:{data}");
 			target.Add("chxt", "x,y");
 		}

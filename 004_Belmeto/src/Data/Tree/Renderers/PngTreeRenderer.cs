@@ -114,6 +114,11 @@ namespace Belmeto.Data.Tree.Renderers
                                 IconizedTreeItemArgs<T> e)
     {
       Font font = e.Font ?? DefaultFont;
+      // Measured in the per-node font style that RenderItems draws with.
+      if(NProps.TreeItemFontStyle.TryGetValue(e.TreeItem, out FontStyle st))
+      {
+        font = new Font(font, st);
+      }
       Image icon = NProps.TreeItemIcon.GetValue(e.TreeItem) ?? e.Image;
       // A 10x10 scratch bitmap supplies the Graphics used for measuring text.
       SizeF stringSize = Graphics.MeasureString(e.Content, font);
