@@ -83,6 +83,15 @@ namespace Belmeto.Tests
         }
 
         [Fact]
+        public void LoremIpsumCountsStayWithinTheirInclusiveRanges()
+        {
+            var words = Enumerable.Range(0, 200).Select(_ => LoremIpsum.GenerateSentence(3, 6).Split(' ').Length).ToList();
+            Assert.Equal((3, 6), (words.Min(), words.Max()));
+            Assert.Equal(5, LoremIpsum.GenerateSentence(5, 5).Split(' ').Length);
+            Assert.Equal(2, LoremIpsum.Generate(1, 1, 2, 2, 1).Split('.').Length - 1);
+        }
+
+        [Fact]
         public void SuppressedEventsAreQueuedNotRaisedAndHandlersRestore()
         {
             var collection = new Collection();

@@ -37,7 +37,7 @@ namespace Belmeto.Tests
         public void FoldedLinesJoinAndAFoldedFirstLineIsRefused()
         {
             var result = HttpHeaderList.Parse(new StringReader("X-Long: one\r\n\ttwo\r\n  three\r\nEND\r\nrest"), line => line == "END");
-            Assert.Equal("onetwo three", result.Headers.Single().Value);
+            Assert.Equal("one\ttwo  three", result.Headers.Single().Value);
             Assert.Equal("END", result.EndLine);
             Assert.False(result.IsEof);
 
@@ -45,8 +45,9 @@ namespace Belmeto.Tests
         }
 
         [Fact]
-        public void UnknownCharsetsGiveNull()
+        public void ParameterNamesMatchInAnyCaseAndUnknownCharsetsGiveNull()
         {
+            Assert.Equal("utf-8", HeaderField.Parse("Content-Type: text/plain; Charset=UTF-8").ContentType.CharsetEncoding.WebName);
             var contentType = HeaderField.Parse("Content-Type: text/plain; charset=no-such-charset").ContentType;
             Assert.Equal("no-such-charset", contentType.Charset);
             Assert.Null(contentType.CharsetEncoding);

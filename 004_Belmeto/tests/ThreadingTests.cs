@@ -43,7 +43,7 @@ namespace Belmeto.Tests
     public class ThreadingTests
     {
         [Fact]
-        public void SerializerKeepsOrderPastAFaultAndDropsOverruns()
+        public void SerializerKeepsOrderPastAFaultUnlessToldToClearAndDropsOverruns()
         {
             var order = new ConcurrentQueue<int>();
             var serializer = new TaskSerializer<int>(i =>
@@ -59,6 +59,17 @@ namespace Belmeto.Tests
             serializer.Run(done.Set);
             Assert.True(done.Wait(5000));
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, order);
+
+            var faulted = new ManualResetEventSlim();
+            var cleared = new ConcurrentQueue<int>();
+            var clearing = new TaskSerializer<int>(i => { faulted.Wait(5000); cleared.Enqueue(i); throw new InvalidOperationException("fault"); })
+                { MaxSize = 10, ClearQueueOnException = true };
+            for (int i = 0; i < 3; i++)
+                clearing.Run(i);
+            faulted.Set();
+            var after = new ManualResetEventSlim();
+            Assert.True(SpinWait.SpinUntil(() => { clearing.Run(after.Set); return after.Wait(20); }, 5000));
+            Assert.Equal(new[] { 0 }, cleared);
 
             var gate = new ManualResetEventSlim();
             var ran = new ConcurrentQueue<int>();

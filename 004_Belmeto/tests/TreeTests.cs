@@ -80,6 +80,10 @@ namespace Belmeto.Tests
                 // Root: icon column + space + text; child (indent 1, no icon): one icon column + text.
                 Assert.Equal(Math.Max(30 + renderer.IconSpace + rootText.Width, 30 + childText.Width), bitmap.Width);
                 Assert.Equal(Math.Max(40, rootText.Height) + childText.Height, bitmap.Height);
+
+                child.Remove();
+                renderer.Run();
+                Assert.Equal(30 + renderer.IconSpace + rootText.Width, new Bitmap(renderer.Result).Width);
             }
         }
 
@@ -95,6 +99,13 @@ namespace Belmeto.Tests
             Assert.Equal(6, walker.RootInfo.Count);
             Assert.Equal(2, walker.RootInfo.MaxIndent);
             Assert.Equal(6, TreeLogger<string>.Log(log4net.LogManager.GetLogger("TreeTests"), Tree()).Count);
+
+            var withoutRoot = new List<string>();
+            var childWalker = new TreeWalker(Tree()) { HandleRoot = false };
+            childWalker.ItemFound += (sender, e) => withoutRoot.Add($"{e.Indent}:{e.Line}");
+            childWalker.Run();
+            Assert.Equal(new[] { "0:a", "1:    a1", "1:    a2", "0:b", "1:    b1" }, withoutRoot);
+            Assert.Equal(5, Tree().Count(countRoot: false));
         }
 
         [Fact]

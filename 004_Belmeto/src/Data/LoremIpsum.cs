@@ -41,7 +41,7 @@ namespace Belmeto.Data
             for (int p = 0; p < numParagraphs; p++)
             {
                 // Determine number of sentences
-                int sentences = Rand.Next(maxSentences - minSentences) + minSentences + 1;
+                int sentences = Rand.Next(minSentences, maxSentences + 1);
 
                 // Each sentence is followed by ". " and each paragraph ends with a line break, so
                 // text ends in ". " plus a newline.
@@ -65,8 +65,7 @@ namespace Belmeto.Data
         {
             var result = new StringBuilder();
 
-            // Same range shift as sentences: minWords 3 and maxWords 6 give 4 to 6 words.
-            int words = Rand.Next(maxWords - minWords) + minWords + 1;
+            int words = Rand.Next(minWords, maxWords + 1);
             for (int w = 0; w < words; w++)
             {
                 if (w > 0) { result.Append(" "); }

@@ -59,7 +59,10 @@ namespace Belmeto.Diagnostics
 
         public void WriteLine(ConsoleColor foregroundColor, string message)
         {
-
+            using (new ColoredConsole(foregroundColor))
+            {
+                WriteLine(message);
+            }
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace Belmeto.Data.Tree
     public bool Count { get; set; } = true;
 
     /// <summary>
-    /// When false, the given roots are still visited; the flag only changes how their child indices
-    /// are numbered and is passed to TreeInfo.
+    /// When false, the given roots are left out and their children take their place at indent 0.
     /// </summary>
     public bool HandleRoot { get; set; } = true;
 
@@ -79,7 +78,7 @@ namespace Belmeto.Data.Tree
       }
       else
       {
-        HandleItem(Roots.ToList());
+        HandleItem(Roots.SelectMany(r => r.Children.Cast<ITreeItem>()).ToList());
       }
     }
 

@@ -46,9 +46,9 @@ namespace Belmeto.Net.Headers
                         // A continuation with no preceding header cannot be joined.
                         throw new ArgumentException("Invalid first header line! " + line);
                     }
-                    // Only the first space or tab is removed, so "a" plus " b" gives "ab" while "
-                    // b" keeps one space.
-                    combinedLine += line.Substring(1);
+                    // Unfolding removes only the line break (RFC 5322, 2.2.3), so the leading
+                    // space or tab stays.
+                    combinedLine += line;
                 }
                 else
                 {

@@ -85,7 +85,7 @@ $
         /// </summary>
         public Dictionary<string, string> ParseParameters(string parameters)
         {
-            var result = new Dictionary<string, string>();
+            var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             Match m = RxParameter.Match(parameters);
             while (m.Success)
             {

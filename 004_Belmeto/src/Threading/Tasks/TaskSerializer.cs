@@ -119,10 +119,13 @@ namespace Belmeto.Threading.Tasks
 
         /// <summary>
         /// Runs after every action whether it succeeded or faulted, so one failure does not stop
-        /// the chain.
+        /// the chain unless ClearQueueOnException empties the queue.
         /// </summary>
         private void HandleNext(Task obj)
         {
+            if (obj.IsFaulted && ClearQueueOnException)
+                while (_actionQueue.TryTake(out _)) { }
+
             if (_actionQueue.Any())
                 QueueNext();
             else

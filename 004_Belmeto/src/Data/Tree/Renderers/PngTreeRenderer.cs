@@ -243,6 +243,8 @@ namespace Belmeto.Data.Tree.Renderers
       Graphics.TextRenderingHint = _textRenderingHint;
 
       _fullHeight = 0;
+      _maxFullWidth = 0;
+      _maxIndent = 0;
       // The minimum starts at int.MaxValue so the first item replaces it.
       _minItemSize = new Size(int.MaxValue, int.MaxValue);
       _maxItemSize = new Size(0, 0);
