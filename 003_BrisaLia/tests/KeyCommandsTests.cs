@@ -50,7 +50,8 @@ namespace BrisaLia.Tools.Tests
                 var first = Tools("keygen", name);
                 Assert.Equal(0, first.ExitCode);
                 Assert.Contains($"Private key: {GeneratedKeyFixture.FilePath(name, "private")} [", first.Output);
-                Assert.Contains($"Public key: {GeneratedKeyFixture.FilePath(name, "public")} [", first.Output);
+                // Without -keysize the key has 2048 bits, whose public PEM is 451 bytes.
+                Assert.Contains($"Public key: {GeneratedKeyFixture.FilePath(name, "public")} [451]", first.Output);
                 Assert.EndsWith("Done.", first.Output.TrimEnd());
 
                 var again = Tools("keygen", name);

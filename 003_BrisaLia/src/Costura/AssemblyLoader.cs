@@ -169,7 +169,7 @@ namespace Costura
                     // requests for it return null without trying Assembly.Load again.
                     nullCache[e.Name] = true;
                 }
-                if (requestedAssemblyName.Flags == AssemblyNameFlags.Retargetable)
+                if ((requestedAssemblyName.Flags & AssemblyNameFlags.Retargetable) != 0)
                 {
                     assembly = Assembly.Load(requestedAssemblyName);
                 }

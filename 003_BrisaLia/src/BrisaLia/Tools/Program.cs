@@ -39,7 +39,7 @@ namespace BrisaLia.Tools
 			{
 				ToolConsole.DisplayException(ex);
 				// Path setup failure is fatal: the rest of startup resolves files relative to the
-				// exe path.
+				// exe path, so Main ends with exit code 1.
 				throw;
 			}
 
@@ -90,10 +90,9 @@ namespace BrisaLia.Tools
 		/// </summary>
 		static void Main(string[] args)
 		{
-			Initialize(args);
-
 			try
 			{
+				Initialize(args);
 				Log.Debug($"{nameof(BrisaLia)}.{nameof(BrisaLia.Tools)} {Assembly.GetExecutingAssembly().GetName().Version}");
 				Log.Debug(Environment.CommandLine);
 				Log.Debug(JsonConvert.SerializeObject(new

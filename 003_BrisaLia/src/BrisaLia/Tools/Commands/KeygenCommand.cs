@@ -30,10 +30,10 @@ namespace BrisaLia.Tools.Commands
 		}
 		
 		/// <summary>
-		/// Bits for the generated RSA key; 1024 unless given.
+		/// Bits for the generated RSA key; 2048 unless given.
 		/// </summary>
-		[CommandLineOption(Name="keysize", Description="Key size. Default is 1024")]
-		public int KeySize { get; set; } = 1024;
+		[CommandLineOption(Name="keysize", Description="Key size. Default is 2048")]
+		public int KeySize { get; set; } = 2048;
 
 		/// <summary>
 		/// May be given positionally as the remaining argument.

@@ -102,9 +102,9 @@ namespace BrisaLia.Tools.Diagnostics
 				}
 			}
 			Console.WriteLine();
-			if (Defaults.Verbose)
+			if (Defaults.Verbose && file.Exists)
 			{
-				// Verbose mode dumps the whole file content; throws if the file is missing.
+				// Verbose mode dumps the whole file content.
 				using (new ColoredConsole(ConsoleColor.DarkGray)) { Console.WriteLine(File.ReadAllText(file.FullName)); }
 			}
 		}
