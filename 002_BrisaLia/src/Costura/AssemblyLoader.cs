@@ -162,7 +162,7 @@ namespace Costura
                     nullCache[e.Name] = true;
                 }
 
-                if (name.Flags == AssemblyNameFlags.Retargetable) {
+                if ((name.Flags & AssemblyNameFlags.Retargetable) != 0) {
                     // This is needed to load retargetable assemblies
                     // See http://blogs.msdn.com/b/suzcook/archive/2003/05/29/57143.aspx
                     // In some cases it can fail with an invalid program, in which case we fall back to our

@@ -46,8 +46,8 @@ namespace BrisaLia.Uploader
             try
             {
                 // The path helper must be ready before the log4net config path can be resolved. A
-                // failure here ends the program, because this is the only step whose exception is
-                // rethrown.
+                // failure here ends the program with exit code 1, because this is the only step
+                // whose exception is rethrown.
                 PathHelper.Initialize( new string[0], ConfigFactory.ToolsDirChilds );
             }
             catch( Exception ex )
@@ -103,10 +103,9 @@ namespace BrisaLia.Uploader
 
         private static void Main( string[] args )
         {
-            Initialize( args );
-
             try
             {
+                Initialize( args );
                 Log.Debug( $"BrisaLia.Uploader {System.Reflection.Assembly.GetExecutingAssembly().GetName().Version}" );
                 Log.Debug( Environment.CommandLine );
                 Log.Debug( JsonConvert.SerializeObject( new{Defaults.Debug, Defaults.Verbose, Defaults.SuperVerbose}, Formatting.None ) );

@@ -125,12 +125,11 @@ namespace BrisaLia.Tools.Diagnostics
 
             Console.WriteLine();
 
-            if( Defaults.Verbose )
+            if( Defaults.Verbose && file.Exists )
             {
                 using( new ColoredConsole( ConsoleColor.DarkGray ) )
                 {
-                    // In verbose mode the whole file is read as text. This throws if the file does
-                    // not exist, because the Exists check above only guards the size.
+                    // In verbose mode the whole file is read as text, when it exists.
                     Console.WriteLine( File.ReadAllText( file.FullName ) );
                 }
             }
