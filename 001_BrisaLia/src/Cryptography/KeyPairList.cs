@@ -13,7 +13,8 @@ namespace BrisaLia.Cryptography
 
         /// <summary>
         /// Loads one pair per key name, so DirProvider.Current must be set. The Select is lazy, so
-        /// the loading happens inside AddRange, and any failing key makes the whole call throw.
+        /// the loading happens inside AddRange, and any failing key makes the whole call throw
+        /// after the pairs loaded before it are disposed.
         /// </summary>
         public static T Create<T>() where T : KeyPairList, new()
         {
@@ -22,7 +23,15 @@ namespace BrisaLia.Cryptography
 
             var temp = new T();
 
-            temp.AddRange( keyPairs );
+            try
+            {
+                temp.AddRange( keyPairs );
+            }
+            catch
+            {
+                temp.ForEach( keyPair => keyPair.Dispose() );
+                throw;
+            }
 
             return temp;
         }

@@ -80,7 +80,7 @@ namespace BrisaLia.Tools {
         }
 
         public ServerToken AcquireServerTokenByCity(string city) {
-            return AcquireServerToken(new Uri(ApiUrl + string.Format("/token/{0}?city={1}", Thumbprint, city)));
+            return AcquireServerToken(new Uri(ApiUrl + string.Format("/token/{0}?city={1}", Thumbprint, Uri.EscapeDataString(city))));
         }
 
         public ServerToken AcquireServerTokenByTenant(string tenantGuid) {
