@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Belmeto.Configuration;
 using Belmeto.IO;
+using Belmeto.Json;
 using Xunit;
 
 namespace Belmeto.Tests
@@ -86,6 +88,19 @@ namespace Belmeto.Tests
             config.Save(new Settings());
             Write("config.machine.json", "{\"Port\": \"no number\"}");
             Assert.False(config.Load(new Settings()));
+        }
+
+        [Fact]
+        public void LoadReadsWithTheSerializerSettingsThatSaveWrote()
+        {
+            var helper = new PathHelper(_root) { BaseChilds = new[] { "App" } };
+            var config = new JsonConfigEx<DataHelpersTests.Host>(ConfigFilePathManager.CreateFrom(helper, "config.json"));
+            config.Serializer.Converters.Add(new IPAddressConverter());
+            config.Save(new DataHelpersTests.Host { Address = IPAddress.Loopback });
+
+            var loaded = new DataHelpersTests.Host();
+            Assert.True(config.Load(loaded));
+            Assert.Equal(IPAddress.Loopback, loaded.Address);
         }
 
         [Fact]

@@ -34,6 +34,12 @@ namespace Belmeto.Tests
             public string Note { get; set; }
         }
 
+        public class Blob : Model
+        {
+            [Model]
+            public byte[] Data { get; set; }
+        }
+
         public class Collection : ObservableCollectionEx<int>
         {
             public int Missed => MissedCollectionChanged.Count;
@@ -80,6 +86,13 @@ namespace Belmeto.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ModelsCompareByteArraysByTheirBytes()
+        {
+            Assert.True(new Blob { Data = new byte[] { 1, 2 } }.IsModelDataEqual(new Blob { Data = new byte[] { 1, 2 } }));
+            Assert.False(new Blob { Data = new byte[] { 1, 2 } }.IsModelDataEqual(new Blob { Data = new byte[] { 1, 3 } }));
         }
 
         [Fact]

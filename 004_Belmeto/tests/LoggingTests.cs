@@ -54,5 +54,18 @@ namespace Belmeto.Tests
             Assert.Contains("Dictionary<String,Int32> Count:1", text);
             Assert.Contains("  one=1", text);
         }
+
+        [Fact]
+        public void TraceListenerWritesToTheLoggerItsAttributeNames()
+        {
+            // A config file sets the attributes after the parameterless constructor has run.
+            var listener = new Log4NetTraceListener();
+            listener.Attributes["logger"] = "ConfiguredTrace";
+            using (var log = new LogCapture("ConfiguredTrace"))
+            {
+                listener.WriteLine("traced by name");
+                Assert.Equal(new[] { "traced by name" }, log.Lines);
+            }
+        }
     }
 }

@@ -98,6 +98,29 @@ namespace Belmeto.Tests
         }
 
         [Fact]
+        public void SpansKeepTheirLengthAtAnotherCounterFrequency()
+        {
+            string name = "span-" + Guid.NewGuid().ToString("N");
+            double scale = PerformanceCounter.TimeSpanTickScale;
+            Dictionary<string, PerformanceCounter> shown = null;
+            Action<Dictionary<string, PerformanceCounter>> display = items => shown = items;
+            PerformanceCounters.Display += display;
+            try
+            {
+                // A 25 MHz counter: 2.5 counter ticks to one 100 ns tick.
+                PerformanceCounter.TimeSpanTickScale = 2.5;
+                PerformanceCounters.Add(name, TimeSpan.FromMilliseconds(3));
+                PerformanceCounters.Instance.Show();
+                Assert.Equal(TimeSpan.FromMilliseconds(3), shown[name].Elapsed);
+            }
+            finally
+            {
+                PerformanceCounter.TimeSpanTickScale = scale;
+                PerformanceCounters.Display -= display;
+            }
+        }
+
+        [Fact]
         public void CounterKeepsMinMaxAverageAndTheLogShowsThem()
         {
             long f = PerformanceCounter.Frequency;

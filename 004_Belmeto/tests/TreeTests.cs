@@ -96,6 +96,7 @@ namespace Belmeto.Tests
             walker.Run();
 
             Assert.Equal(new[] { "0:0:0:root", "1:1:0:    a", "2:2:0:        a1", "3:2:1:        a2", "4:1:1:    b", "5:2:0:        b1" }, found);
+            Assert.Equal(new[] { "root" }, walker.Roots);
             Assert.Equal(6, walker.RootInfo.Count);
             Assert.Equal(2, walker.RootInfo.MaxIndent);
             Assert.Equal(6, TreeLogger<string>.Log(log4net.LogManager.GetLogger("TreeTests"), Tree()).Count);

@@ -56,7 +56,7 @@ namespace Belmeto.Configuration
 
 		public void Save(T config)
 		{
-			// Save applies Serializer's settings, but Load populates with the default settings.
+			// Save and Load both apply Serializer's settings.
 			var serialized = JsonConvert.SerializeObject(config, Formatting.Indented, this.Serializer);
 			File.WriteAllText(this.PathManager.GetMainConfigFile(true).FullName, serialized, new UTF8Encoding(false));
 		}
@@ -69,7 +69,7 @@ namespace Belmeto.Configuration
 			}
 		}
 
-		private static bool Load(FileInfo file, T target)
+		private bool Load(FileInfo file, T target)
 		{
 			if (file.Exists)
 			{
@@ -78,7 +78,7 @@ namespace Belmeto.Configuration
 #pragma warning disable SEC0116 // Path Tampering Unvalidated File Path
 					// PopulateObject merges into target. Members that are absent from the file
 					// keep their current values.
-					JsonConvert.PopulateObject(File.ReadAllText(file.FullName, Encoding.UTF8), target);
+					JsonConvert.PopulateObject(File.ReadAllText(file.FullName, Encoding.UTF8), target, this.Serializer);
 #pragma warning restore SEC0116 // Path Tampering Unvalidated File Path
 				}
 				catch (JsonSerializationException ex)

@@ -130,9 +130,8 @@ namespace Belmeto.Data
                 }
 
                 object valueA = miA.Property.GetValue(modelA, null);
-                // Read through A's PropertyInfo; on a model of another type without that property
-                // the call throws.
-                object valueB = miA.Property.GetValue(modelB, null);
+                // Read through B's own PropertyInfo, so a model of another type compares by name.
+                object valueB = miB.Property.GetValue(modelB, null);
                 if (Equals(valueA, valueB))
                 {
                     continue;
@@ -209,6 +208,17 @@ namespace Belmeto.Data
                     valueA = xmlA.Value;
                     valueB = xmlB.Value;
                     if (Equals(valueA, valueB))
+                    {
+                        continue;
+                    }
+
+                    return false;
+                }
+
+                // Byte arrays, such as binary columns, are equal only when their bytes are.
+                if (valueA is byte[] bytesA)
+                {
+                    if (bytesA.SequenceEqual((byte[])valueB))
                     {
                         continue;
                     }

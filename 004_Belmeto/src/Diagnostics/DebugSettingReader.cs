@@ -42,21 +42,22 @@ namespace Belmeto.Diagnostics
 
         /// <summary>
         /// An explicit mode always wins; only Auto is resolved, and each namespace is resolved once
-        /// and cached. The cache is a plain Dictionary with no lock, and it is keyed by namespace
-        /// only, so a later call with a different fieldPrefix reuses the first result.
+        /// and cached. The cache is a plain Dictionary with no lock, keyed by namespace and
+        /// fieldPrefix.
         /// </summary>
         public static DebugMode GetSetting(string ns, DebugMode mode = DebugMode.Auto, string fieldPrefix = null)
         {
             if (mode == DebugMode.Auto)
             {
                 DebugSettingReader debugSettingReader;
-                if (!NsCache.ContainsKey(ns))
+                var key = ns + "|" + fieldPrefix;
+                if (!NsCache.ContainsKey(key))
                 {
-                    debugSettingReader = NsCache[ns] = new DebugSettingReader(ns, fieldPrefix);
+                    debugSettingReader = NsCache[key] = new DebugSettingReader(ns, fieldPrefix);
                 }
                 else
                 {
-                    debugSettingReader = NsCache[ns];
+                    debugSettingReader = NsCache[key];
                 }
 
                 mode = debugSettingReader.DebugMode;

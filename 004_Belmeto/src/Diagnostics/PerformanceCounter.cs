@@ -55,21 +55,24 @@ namespace Belmeto.Diagnostics
 
         /// <summary>
         /// The first sample sets the minimum. Min and Max stay 0 until a sample arrives, and the
-        /// maximum starts at 0, so negative samples never become it. Not synchronised: concurrent
-        /// Add calls on one name can lose samples.
+        /// maximum starts at 0, so negative samples never become it. Concurrent Add calls on one
+        /// name take turns.
         /// </summary>
         public void Add(long tick)
         {
-            Ticks += tick;
-            if (Count == 0 || tick < _min)
+            lock (_addLock)
             {
-                _min = tick;
+                Ticks += tick;
+                if (Count == 0 || tick < _min)
+                {
+                    _min = tick;
+                }
+                if (tick > _max)
+                {
+                    _max = tick;
+                }
+                Count++;
             }
-            if (tick > _max)
-            {
-                _max = tick;
-            }
-            Count++;
         }
 
         public static readonly long Frequency;
@@ -79,6 +82,7 @@ namespace Belmeto.Diagnostics
         [DllImport("Kernel32.dll")]
         private static extern bool QueryPerformanceFrequency(out long lpFrequency);
 
+        private readonly object _addLock = new object();
         private long _max = 0;
         private long _min = 0;
     }

@@ -38,13 +38,13 @@ namespace Belmeto.Diagnostics
         }
 
         /// <summary>
-        /// This overload and the Stopwatch one pass their own tick units straight through, while
-        /// the counters treat every value as an OS counter tick. The Stopwatch overload matches
-        /// only if Stopwatch uses the same frequency.
+        /// The counters take OS counter ticks, so this overload converts the 100 ns TimeSpan ticks,
+        /// while the Stopwatch one passes its own ticks straight through; it matches only if
+        /// Stopwatch uses the same frequency.
         /// </summary>
         public static void Add(string name, TimeSpan elapsed)
         {
-            Add(name, elapsed.Ticks);
+            Add(name, Convert.ToInt64(elapsed.Ticks * PerformanceCounter.TimeSpanTickScale));
         }
 
         public static void Add(string name, Stopwatch stopwatch)

@@ -34,7 +34,11 @@ namespace Belmeto.Imaging
         {
             // A fresh image is decoded on every call, so the returned item is never shared between
             // callers.
-            var properties = GetDummyImage().PropertyItems;
+            PropertyItem[] properties;
+            using (var image = GetDummyImage())
+            {
+                properties = image.PropertyItems;
+            }
 
             // make sure, that we get a property item
             PropertyItem item = null;

@@ -19,8 +19,9 @@ namespace Belmeto.Log4Net
                 ConsoleColor foreColor = Console.ForegroundColor;
                 try
                 {
-                    // Starts a new line if other output left the cursor mid-line.
-                    if (Console.CursorLeft != 0)
+                    // Starts a new line if other output left the cursor mid-line; redirected output
+                    // has no cursor.
+                    if (!Console.IsOutputRedirected && Console.CursorLeft != 0)
                     {
                         Console.WriteLine();
                     }

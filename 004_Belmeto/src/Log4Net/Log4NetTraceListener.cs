@@ -8,13 +8,14 @@ namespace Belmeto.Log4Net
     /// </summary>
     public class Log4NetTraceListener : TraceListener
     {
-        private readonly ILog _log;
+        private ILog _log;
+        private readonly bool _byAttribute;
 
         public Log4NetTraceListener()
         {
-            // Uses the "logger" attribute if set, else a logger named "Trace".
-            string loggerName = Attributes["logger"] ?? "Trace";
-            _log = LogManager.GetLogger(loggerName);
+            // Uses the "logger" attribute if set, else a logger named "Trace". A config file fills
+            // the attributes in after construction, so the logger is looked up at the first write.
+            _byAttribute = true;
         }
 
         public Log4NetTraceListener(string loggerName)
@@ -27,21 +28,28 @@ namespace Belmeto.Log4Net
             _log = log;
         }
 
+        private ILog Log => _byAttribute && _log == null ? _log = LogManager.GetLogger(Attributes["logger"] ?? "Trace") : _log;
+
         public override void Write(string message)
         {
             // Output is dropped when constructed with a null ILog.
-            if (_log != null)
+            if (Log != null)
             {
-                _log.Debug(message);
+                Log.Debug(message);
             }
         }
 
         public override void WriteLine(string message)
         {
-            if (_log != null)
+            if (Log != null)
             {
-                _log.Debug(message);
+                Log.Debug(message);
             }
+        }
+
+        protected override string[] GetSupportedAttributes()
+        {
+            return new[] { "logger" };
         }
     }
 }

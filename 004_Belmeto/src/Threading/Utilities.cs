@@ -27,48 +27,54 @@ namespace Belmeto.Threading
         /// </summary>
         public static void QueuedThreads<T>(List<T> list, ParameterizedThreadStart threadProc, int maxConcurrentThreads)
         {
-            var finished = new ManualResetEvent(false);
+            using (var finished = new ManualResetEvent(false))
             // Each thread takes one slot before it starts and frees it in its finally block, so a
             // throwing threadProc still frees its slot and counts as finished.
-            var semaphore = new Semaphore(maxConcurrentThreads, maxConcurrentThreads);
-
-            var itemCount = list.Count();
-            var remaining = list.Count();
-
-            foreach (var obj in list)
+            using (var semaphore = new Semaphore(maxConcurrentThreads, maxConcurrentThreads))
             {
-                // WaitOne with no timeout blocks the caller here until a running thread frees a
-                // slot.
-                if (semaphore.WaitOne())
+                var itemCount = list.Count();
+                var remaining = list.Count();
+
+                foreach (var obj in list)
                 {
-                    var thread = new Thread(o =>
+                    // WaitOne with no timeout blocks the caller here until a running thread frees a
+                    // slot.
+                    if (semaphore.WaitOne())
                     {
-                        try
+                        var thread = new Thread(o =>
                         {
-                            threadProc(o);
-                        }
-                        finally
-                        {
-                            semaphore.Release();
+                            try
+                            {
+                                threadProc(o);
+                            }
+                            catch (Exception)
+                            {
+                                // A throwing item only ends its own thread's work; it still counts
+                                // as finished below.
+                            }
+                            finally
+                            {
+                                semaphore.Release();
 
-                            // The last thread to finish, whether it succeeded or threw, signals
-                            // the event.
-                            if (Interlocked.Decrement(ref itemCount) == 0)
-                                finished.Set();
-                        }
-                    });
+                                // The last thread to finish, whether it succeeded or threw, signals
+                                // the event.
+                                if (Interlocked.Decrement(ref itemCount) == 0)
+                                    finished.Set();
+                            }
+                        });
 
-                    thread.Start(obj);
+                        thread.Start(obj);
+                    }
+                    else
+                    {
+                        throw new Exception("Unexcpected semaphore wait value!");
+                    }
                 }
-                else
-                {
-                    throw new Exception("Unexcpected semaphore wait value!");
-                }
+
+                // With no items no thread ever sets the event, so waiting must be skipped.
+                if (remaining > 0)
+                    finished.WaitOne();
             }
-
-            // With no items no thread ever sets the event, so waiting must be skipped.
-            if (remaining > 0)
-                finished.WaitOne();
         }
 
         public static void SetDefaultTaskScheduler(TaskScheduler taskScheduler)

@@ -162,9 +162,9 @@ namespace Belmeto.Data.Tree
     public virtual event TreeItemFoundEventHandler<T> ItemFound;
 
     /// <summary>
-    /// Casts the roots to T; this only succeeds when T is the node type itself, not the item type.
+    /// The items of the roots.
     /// </summary>
-    public new T[] Roots => _roots ?? (_roots = OriginalRoots.Cast<T>().ToArray());
+    public new T[] Roots => _roots ?? (_roots = OriginalRoots.Select(r => (T)r.Item).ToArray());
 
     protected override void OnItemFound(TreeItemFoundEventArgs e)
     {

@@ -72,11 +72,12 @@ namespace Belmeto.Sys.Security {
         #region Public Methods
 
         public static string GetRandomSecretKey() {
-            RandomNumberGenerator crypto = RandomNumberGenerator.Create();
-            byte[] bytes = new byte[20];
-            crypto.GetBytes(bytes);
+            using (RandomNumberGenerator crypto = RandomNumberGenerator.Create()) {
+                byte[] bytes = new byte[20];
+                crypto.GetBytes(bytes);
 
-            return FormatSecretString(bytes);
+                return FormatSecretString(bytes);
+            }
         }
 
         public Bitmap GetQRCodeBitmap() {
@@ -141,8 +142,9 @@ namespace Belmeto.Sys.Security {
         }
 
         public void SaveQRCode(ImageFormat imageFormat, string targetFilename) {
-            Bitmap newMap = GetQRCodeBitmap();
-            newMap.Save(targetFilename, imageFormat);
+            using (Bitmap newMap = GetQRCodeBitmap()) {
+                newMap.Save(targetFilename, imageFormat);
+            }
         }
 
         public override string ToString() {
@@ -178,7 +180,10 @@ namespace Belmeto.Sys.Security {
             byte[] secret,
             long timestamp) {
             byte[] data = BitConverter.GetBytes(timestamp).Reverse().ToArray();
-            byte[] hash = new HMACSHA1(secret).ComputeHash(data);
+            byte[] hash;
+            using (var hmac = new HMACSHA1(secret)) {
+                hash = hmac.ComputeHash(data);
+            }
 
             int offset = hash.Last() & 0x0F;
 

@@ -86,31 +86,36 @@ namespace Belmeto.Threading.Tasks
             if (actionInfo == null)
                 throw new ArgumentNullException(nameof(actionInfo));
 
-            // A zero timeout never blocks; taking the semaphore means nothing was running, so this
-            // call starts the chain.
-            if (_lock.WaitOne(0, true))
+            // Under the same lock as HandleNext, so an action is never added just after the running
+            // chain found the queue empty and before it released the semaphore.
+            lock (this)
             {
-                _actionQueue.Add(actionInfo);
-                QueueNext();
-            }
-            else
-            {
-                var ret = actionInfo.ProcessRequired;
-                if (!ret)
-                    lock (this)
-                    {
-                        if (_actionQueue.Count < MaxSize)
-                            ret = true;
-                    }
-
-                if (ret)
+                // A zero timeout never blocks; taking the semaphore means nothing was running, so
+                // this call starts the chain.
+                if (_lock.WaitOne(0, true))
+                {
                     _actionQueue.Add(actionInfo);
+                    QueueNext();
+                }
                 else
                 {
-                    if (Global.VerboseLog)
-                        Log.Debug("Action overrun (ignored)");
+                    var ret = actionInfo.ProcessRequired;
+                    if (!ret)
+                        lock (this)
+                        {
+                            if (_actionQueue.Count < MaxSize)
+                                ret = true;
+                        }
 
-                    return false;
+                    if (ret)
+                        _actionQueue.Add(actionInfo);
+                    else
+                    {
+                        if (Global.VerboseLog)
+                            Log.Debug("Action overrun (ignored)");
+
+                        return false;
+                    }
                 }
             }
 
@@ -123,13 +128,16 @@ namespace Belmeto.Threading.Tasks
         /// </summary>
         private void HandleNext(Task obj)
         {
-            if (obj.IsFaulted && ClearQueueOnException)
-                while (_actionQueue.TryTake(out _)) { }
+            lock (this)
+            {
+                if (obj.IsFaulted && ClearQueueOnException)
+                    while (_actionQueue.TryTake(out _)) { }
 
-            if (_actionQueue.Any())
-                QueueNext();
-            else
-                _lock.Release();
+                if (_actionQueue.Any())
+                    QueueNext();
+                else
+                    _lock.Release();
+            }
         }
 
         private void QueueNext()

@@ -36,14 +36,19 @@ namespace Belmeto.Threading.Tasks
 
         public void Run()
         {
-            if (_lock.WaitOne(0, true))
-                RunTask();
-            else
-                lock (this)
-                {
-                    if (_queueCount < MaxQueue)
-                        _queueCount++;
-                }
+            // Under the same lock as the finished run's check, so a rerun is never counted just
+            // after that run found no rerun and before it released the semaphore.
+            lock (this)
+            {
+                if (_lock.WaitOne(0, true))
+                    RunTask();
+                else
+                    lock (this)
+                    {
+                        if (_queueCount < MaxQueue)
+                            _queueCount++;
+                    }
+            }
         }
 
         private void RunAction()
@@ -80,12 +85,12 @@ namespace Belmeto.Threading.Tasks
                         _queueCount--;
                         runTask = true;
                     }
+                    else
+                        _lock.Release();
                 }
 
                 if (runTask)
                     RunTask();
-                else
-                    _lock.Release();
             }
         }
 

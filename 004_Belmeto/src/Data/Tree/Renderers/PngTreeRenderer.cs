@@ -122,6 +122,10 @@ namespace Belmeto.Data.Tree.Renderers
       Image icon = NProps.TreeItemIcon.GetValue(e.TreeItem) ?? e.Image;
       // A 10x10 scratch bitmap supplies the Graphics used for measuring text.
       SizeF stringSize = Graphics.MeasureString(e.Content, font);
+      if(font != (e.Font ?? DefaultFont))
+      {
+        font.Dispose();
+      }
       Size textSize = new Size
                       {
                         Width = Convert.ToInt32(Math.Ceiling(stringSize.Width)),
@@ -214,6 +218,16 @@ namespace Belmeto.Data.Tree.Renderers
         }
 
         Graphics.DrawString(e.Content, font, brush, indent, y + textYDelta);
+
+        // The per-node font and brush made above are released once drawn.
+        if(font != (e.Font ?? DefaultFont))
+        {
+          font.Dispose();
+        }
+        if(brush != (e.Brush ?? DefaultBrush))
+        {
+          brush.Dispose();
+        }
 
         // Advances by the same height CalculateSizes added, keeping rows aligned with the bitmap
         // height.

@@ -94,14 +94,17 @@ namespace Belmeto.Threading.Tasks.Schedulers
         /// <param name="task">The task to be queued.</param>
         protected override void QueueTask(Task task)
         {
+            // The count is checked and raised under the lock that the drain loop lowers it under.
             lock (tasks)
+            {
                 tasks.AddLast(task);
 
-            // At the limit, the task stays in the list and an active drain loop picks it up.
-            if (runningOrQueuedCount >= maxDegreeOfParallelism)
-                return;
+                // At the limit, the task stays in the list and an active drain loop picks it up.
+                if (runningOrQueuedCount >= maxDegreeOfParallelism)
+                    return;
 
-            runningOrQueuedCount++;
+                runningOrQueuedCount++;
+            }
             // Runs synchronously on the calling thread.
             RunTasks();
         }
