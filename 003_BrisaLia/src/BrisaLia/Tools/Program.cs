@@ -111,11 +111,11 @@ namespace BrisaLia.Tools
 					writeLogo: true,
 					availableCommands: new[]
 					{
-						typeof(BrisaLia.Tools.Commands.KeygenCommand),
-						typeof(BrisaLia.Tools.Commands.KeyListCommand),
-						typeof(BrisaLia.Tools.Commands.KeyTestCommand),
-						typeof(BrisaLia.Tools.Commands.NetTestCommand),
-						typeof(BrisaLia.Tools.Commands.UploadCommand)
+						typeof(KeygenCommand),
+						typeof(KeyListCommand),
+						typeof(KeyTestCommand),
+						typeof(NetTestCommand),
+						typeof(UploadCommand)
 					}
 				);
 				if (!cla.Success)

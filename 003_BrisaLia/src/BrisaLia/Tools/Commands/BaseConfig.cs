@@ -89,8 +89,8 @@ namespace BrisaLia.Tools.Commands
 			if (string.IsNullOrWhiteSpace(target.KeyName) && !string.IsNullOrWhiteSpace(target.KeyPath))
 			{
 				Log.Debug(string.Format("Load key from {0}", target.KeyPath));
-				var keyPair = Cryptography.RSAKeyPairFile.Load(new System.IO.FileInfo(target.KeyPath));
-				Cryptography.RSAKeyPair.SetDefaultKeyPair(keyPair);
+				var keyPair = RSAKeyPairFile.Load(new System.IO.FileInfo(target.KeyPath));
+				RSAKeyPair.SetDefaultKeyPair(keyPair);
 				target.KeyName = keyPair.Name;
 			}
 
@@ -111,7 +111,7 @@ namespace BrisaLia.Tools.Commands
 				{
 					var kp = keyList.First();
 					Log.Debug(string.Format("Autoload key from store: {0}", kp.Name));
-					Cryptography.RSAKeyPair.SetDefaultKeyPair(kp);
+					RSAKeyPair.SetDefaultKeyPair(kp);
 				}
 				else if (keyList.Count == 0)
 				{
@@ -121,17 +121,17 @@ namespace BrisaLia.Tools.Commands
 				{
 					throw new Exception("key name not specified and multiple keys found!");
 				}
-				target.KeyName = Cryptography.RSAKeyPair.Default.Name;
+				target.KeyName = RSAKeyPair.Default.Name;
 			}
-			else if (Cryptography.RSAKeyPair.Default == null)
+			else if (RSAKeyPair.Default == null)
 			{
 				Log.Debug(string.Format("Autoload key with name: {0}", target.KeyName));
-				var kp = Cryptography.RSAKeyPairFile.Load(target.KeyName);
-				Cryptography.RSAKeyPair.SetDefaultKeyPair(kp);
+				var kp = RSAKeyPairFile.Load(target.KeyName);
+				RSAKeyPair.SetDefaultKeyPair(kp);
 			}
 
 			// The key must be loaded by now
-			if (Cryptography.RSAKeyPair.Default == null)
+			if (RSAKeyPair.Default == null)
 			{
 				throw new Exception("Unexpected error: key not loaded");
 			}

@@ -36,7 +36,7 @@ namespace BrisaLia.Tools.Diagnostics
 
 		public static void DisplayException(Exception ex, bool colorize)
 		{
-			DisplayException(ex, colorize, System.Console.Error);
+			DisplayException(ex, colorize, Console.Error);
 		}
 
 		/// <summary>
