@@ -47,8 +47,7 @@ namespace BrisaLia.Tools.Diagnostics
 
                 // A reflection wrapper is skipped. Display restarts at its inner exception, and
                 // the return stops the outer loop from printing that inner chain a second time.
-                var targetInvocationException = ex as TargetInvocationException;
-                if( targetInvocationException != null )
+                if( ex is TargetInvocationException )
                 {
                     if( ex.InnerException != null )
                     {
