@@ -121,13 +121,11 @@ namespace BrisaLia.Tools.Commands
 			var signature = keyPair.Sign(testData);
 			Log.Debug($"Signed hash: {signature.ToHexString()}");
 
-			var isVerified = keyPair.VerifyData(testData, signature);
-			if (!isVerified) throw new Exception("Verify Data error!");
+			if (!keyPair.VerifyData(testData, signature)) throw new Exception("Verify Data error!");
 			Log.Debug("VerifyData success");
 			Log.Debug($"Content hash: {hash.ToHexString()}");
 
-			var isHashVerified = keyPair.VerifyHash(hash, signature);
-			if (!isHashVerified) throw new Exception("Verify Hash error!");
+			if (!keyPair.VerifyHash(hash, signature)) throw new Exception("Verify Hash error!");
 			Log.Debug("VerifyHash success");
 		}
 

@@ -62,12 +62,12 @@ namespace BrisaLia.Tools.Commands
             // RSAKeyPair.Default rather than a field.
             var key = RSAKeyPairFile.Load(KeyName);
             RSAKeyPair.SetDefaultKeyPair(key);
-            var c = new Counters();
+            var counters = new Counters();
 
-            Run(c, "Upload test", TestUpload);
+            Run(counters, "Upload test", TestUpload);
 
             // Only the failure count decides the exit code; Success is never read.
-            if (c.Failed > 0)
+            if (counters.Failed > 0)
             {
                 ToolConsole.DisplayError("Tests failed!.");
                 Environment.ExitCode = 1;
