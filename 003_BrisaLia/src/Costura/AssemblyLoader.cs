@@ -74,8 +74,8 @@ namespace Costura
             // caller reads from the start; the caller disposes the returned stream.
             if (fullname.EndsWith(".compressed"))
             {
-                using (var arrStream = thisAssembly.GetManifestResourceStream(fullname))
-                using (var decompress = new DeflateStream(arrStream, CompressionMode.Decompress))
+                using (var stream = thisAssembly.GetManifestResourceStream(fullname))
+                using (var decompress = new DeflateStream(stream, CompressionMode.Decompress))
                 {
                     var target = new MemoryStream();
                     CopyTo(decompress, target);
