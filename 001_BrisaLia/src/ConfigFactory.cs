@@ -56,9 +56,9 @@ namespace BrisaLia
 			// Logged before Load, so the verbose log shows the built-in defaults.
 			if (Defaults.Verbose) Log.Debug (JsonConvert.SerializeObject (config, settings));
 
-			JsonConfigEx<Config> ex1 = new JsonConfigEx<Config> (cfpManager);
-			ex1.PathManager.GetAllConfigFiles (false, false).ForEach (Log.Debug);
-			ex1.Load (config, false);
+			JsonConfigEx<Config> jsonConfig = new JsonConfigEx<Config> (cfpManager);
+			jsonConfig.PathManager.GetAllConfigFiles (false, false).ForEach (Log.Debug);
+			jsonConfig.Load (config, false);
 			Log.Debug ("Common Config: " + JsonConvert.SerializeObject (config, settings));
 			// Installed last, so Config.Default is only set after the file has been loaded.
 			Config.SetDefault (config);

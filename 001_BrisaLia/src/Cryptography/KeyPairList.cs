@@ -21,19 +21,19 @@ namespace BrisaLia.Cryptography
             var names    = DirProvider.Current.GetKeyNames();
             var keyPairs = names.Select( RSAKeyPairFile.Load );
 
-            var temp = new T();
+            var list = new T();
 
             try
             {
-                temp.AddRange( keyPairs );
+                list.AddRange( keyPairs );
             }
             catch
             {
-                temp.ForEach( keyPair => keyPair.Dispose() );
+                list.ForEach( keyPair => keyPair.Dispose() );
                 throw;
             }
 
-            return temp;
+            return list;
         }
 
 

@@ -42,7 +42,7 @@ namespace BrisaLia.Cryptography
 
             // This stays true until both loads and the check succeed. If anything throws, any
             // provider already created is disposed before the exception leaves.
-            var assertDisposePath = true;
+            var disposeProviders = true;
 
             try
             {
@@ -59,11 +59,11 @@ namespace BrisaLia.Cryptography
                     throw new Exception( $"Private and/or Public key not found for {path.Name}" );
                 }
 
-                assertDisposePath = false;
+                disposeProviders = false;
             }
             finally
             {
-                if( assertDisposePath )
+                if( disposeProviders )
                 {
                     privateRSA?.Dispose();
 

@@ -68,10 +68,10 @@ namespace BrisaLia.Tools {
                     // bytes are rejected.
                     if (fs.Length > Int32.MaxValue)
                         throw new Exception("File too long!");
-                    int ms = Convert.ToInt32(fs.Length);
+                    int length = Convert.ToInt32(fs.Length);
                     // Progress runs from 0 to the file length in bytes; using disposes it whether
                     // the upload ends or fails.
-                    using (TaskbarProgress tp = new TaskbarProgress(ms)) {
+                    using (TaskbarProgress tp = new TaskbarProgress(length)) {
                         Log.Debug(uri);
 
                         var request = (System.Net.HttpWebRequest) System.Net.WebRequest.Create(uri);
@@ -84,7 +84,7 @@ namespace BrisaLia.Tools {
                         // set before GetRequestStream.
                         request.AllowWriteStreamBuffering = false;
                         if (method != "GET") {
-                            using (var s2 = request.GetRequestStream()) {
+                            using (var requestStream = request.GetRequestStream()) {
                                 long lRemain = fs.Length;
                                 long lToRead = lRemain;
                                 int lRead = 0;
@@ -95,7 +95,7 @@ namespace BrisaLia.Tools {
                                 while (lRead < lRemain) {
                                     var data = lToRead < MaxChunkSize ? new byte[lToRead] : new byte[MaxChunkSize];
                                     var read = fs.Read(data, 0, data.Length);
-                                    s2.Write(data, 0, data.Length);
+                                    requestStream.Write(data, 0, data.Length);
                                     lRead += read;
                                     lToRead -= read;
                                     bytes += data.Length;
