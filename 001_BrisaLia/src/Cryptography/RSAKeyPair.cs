@@ -58,7 +58,7 @@ namespace BrisaLia.Cryptography
 			if(keyPair == null) throw new ArgumentNullException("keyPair");
 			// The previous default is replaced without being disposed.
 			Default = keyPair;
-			return RSAKeyPair.Default;
+			return Default;
 		}
 
 		public void AssertPrivate()
@@ -96,16 +96,14 @@ namespace BrisaLia.Cryptography
 		{
 			AssertPrivate();
 			Debug.Assert(PrivateRSA != null, "PrivateRSA != null");
-			var result = this.PrivateRSA.SignData(content, Hasher.Algorithm);
-			return result;
+			return this.PrivateRSA.SignData(content, Hasher.Algorithm);
 		}
 
 		public byte[] Sign(Stream stream)
 		{
 			AssertPrivate();
 			Debug.Assert(PrivateRSA != null, "PrivateRSA != null");
-			var result = this.PrivateRSA.SignData(stream, Hasher.Algorithm);
-			return result;
+			return this.PrivateRSA.SignData(stream, Hasher.Algorithm);
 		}
 
 		#endregion Sign Functions

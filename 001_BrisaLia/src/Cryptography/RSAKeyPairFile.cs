@@ -78,9 +78,7 @@ namespace BrisaLia.Cryptography
 
         public static RSAKeyPairFile Load( FileInfo keyFilePath )
         {
-            var paths = new KeyPairPath( keyFilePath );
-
-            return Load( paths );
+            return Load( new KeyPairPath( keyFilePath ) );
         }
 
 
@@ -185,7 +183,7 @@ namespace BrisaLia.Cryptography
         public string Thumbprint => _thumbprint ?? (_thumbprint = GetThumbprint());
 
 
-        private log4net.ILog Log { get; }
+        private ILog Log { get; }
 
 
         public static FileInfo Assemble( DirectoryInfo folder, string name, RSAKeyType keyType )
@@ -239,9 +237,7 @@ namespace BrisaLia.Cryptography
         {
             if( fileInfo == null ) throw new ArgumentNullException( nameof( fileInfo ) );
 
-            var keyPath = Create( fileInfo, 0 );
-
-            return keyPath;
+            return Create( fileInfo, 0 );
         }
 
 

@@ -8,7 +8,6 @@ using BrisaLia.Models;
 using log4net;
 using Newtonsoft.Json;
 using Belmeto.Diagnostics;
-using HttpWebRequest = System.Net.HttpWebRequest;
 
 namespace BrisaLia.Tools {
     class Client {

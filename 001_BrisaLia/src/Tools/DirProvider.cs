@@ -130,11 +130,9 @@ namespace BrisaLia.Tools
             var info = new DirectoryInfo( folder );
 
             // Only the top level is searched. Private files come before public ones.
-            var files = info.GetFiles( "*-private.pem", SearchOption.TopDirectoryOnly )
-                            .Concat( info.GetFiles( "*-public.pem", SearchOption.TopDirectoryOnly ) )
-                            .ToArray();
-
-            return files;
+            return info.GetFiles( "*-private.pem", SearchOption.TopDirectoryOnly )
+                   .Concat( info.GetFiles( "*-public.pem", SearchOption.TopDirectoryOnly ) )
+                   .ToArray();
         }
 
 

@@ -87,9 +87,7 @@ namespace BrisaLia.Tools
 
             var uploadUrl = $"{Client.ApiUrl}/upload/{typeString}/{token}?signature={sig}";
 
-            var representation = FileUploader.SendFile( file.FullName, uploadUrl );
-
-            return representation;
+            return FileUploader.SendFile( file.FullName, uploadUrl );
         }
 
 
