@@ -200,7 +200,7 @@ namespace BrisaLia.Cryptography
 
 
         /// <summary>
-        /// A keyType of 0 means "take the type from the file name". The file name must still
+        /// A keyType of None means "take the type from the file name". The file name must still
         /// contain a valid type. The path is then rebuilt for the type used, so "abc-private.pem"
         /// with Public gives "abc-public.pem" in the same folder.
         /// </summary>
@@ -225,7 +225,7 @@ namespace BrisaLia.Cryptography
 
             else throw new ArgumentOutOfRangeException( "KeyType", $"Invalid key type in file name! ({fileInfo.Name})" );
 
-            keyType = keyType == 0 ? matchType : keyType;
+            keyType = keyType == RSAKeyType.None ? matchType : keyType;
 
             fileInfo = Assemble( fileInfo.Directory, name, keyType );
 
@@ -237,7 +237,7 @@ namespace BrisaLia.Cryptography
         {
             if( fileInfo == null ) throw new ArgumentNullException( nameof( fileInfo ) );
 
-            return Create( fileInfo, 0 );
+            return Create( fileInfo, RSAKeyType.None );
         }
 
 
