@@ -42,7 +42,7 @@ namespace BrisaLia.Cryptography
 
             // This stays true until both loads and the check succeed. If anything throws, any
             // provider already created is disposed before the exception leaves.
-            var assertDisposePath = true;
+            var disposeProviders = true;
 
             try
             {
@@ -59,11 +59,11 @@ namespace BrisaLia.Cryptography
                     throw new Exception( $"Private and/or Public key not found for {path.Name}" );
                 }
 
-                assertDisposePath = false;
+                disposeProviders = false;
             }
             finally
             {
-                if( assertDisposePath )
+                if( disposeProviders )
                 {
                     privateRSA?.Dispose();
 
@@ -78,9 +78,7 @@ namespace BrisaLia.Cryptography
 
         public static RSAKeyPairFile Load( FileInfo keyFilePath )
         {
-            var paths = new KeyPairPath( keyFilePath );
-
-            return Load( paths );
+            return Load( new KeyPairPath( keyFilePath ) );
         }
 
 
@@ -185,7 +183,7 @@ namespace BrisaLia.Cryptography
         public string Thumbprint => _thumbprint ?? (_thumbprint = GetThumbprint());
 
 
-        private log4net.ILog Log { get; }
+        private ILog Log { get; }
 
 
         public static FileInfo Assemble( DirectoryInfo folder, string name, RSAKeyType keyType )
@@ -202,7 +200,7 @@ namespace BrisaLia.Cryptography
 
 
         /// <summary>
-        /// A keyType of 0 means "take the type from the file name". The file name must still
+        /// A keyType of None means "take the type from the file name". The file name must still
         /// contain a valid type. The path is then rebuilt for the type used, so "abc-private.pem"
         /// with Public gives "abc-public.pem" in the same folder.
         /// </summary>
@@ -227,7 +225,7 @@ namespace BrisaLia.Cryptography
 
             else throw new ArgumentOutOfRangeException( "KeyType", $"Invalid key type in file name! ({fileInfo.Name})" );
 
-            keyType = keyType == 0 ? matchType : keyType;
+            keyType = keyType == RSAKeyType.None ? matchType : keyType;
 
             fileInfo = Assemble( fileInfo.Directory, name, keyType );
 
@@ -239,9 +237,7 @@ namespace BrisaLia.Cryptography
         {
             if( fileInfo == null ) throw new ArgumentNullException( nameof( fileInfo ) );
 
-            var keyPath = Create( fileInfo, 0 );
-
-            return keyPath;
+            return Create( fileInfo, RSAKeyType.None );
         }
 
 
