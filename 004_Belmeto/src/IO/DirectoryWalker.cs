@@ -20,7 +20,7 @@ namespace Belmeto.IO {
 
         private readonly LimitedConcurrencyLevelTaskScheduler _taskScheduler
                 = new(
-                    DirectoryWalker.MaxTasks);
+                    MaxTasks);
 
 
         public event DirectoryFoundEventHandler DirectoryFound;
@@ -103,7 +103,7 @@ namespace Belmeto.IO {
                     }
                 }
             }
-            catch(System.Exception ex) {
+            catch(Exception ex) {
                 Log.Error(ex.Message, ex);
                 throw;
             }
