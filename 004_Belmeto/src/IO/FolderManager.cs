@@ -32,8 +32,7 @@ namespace Belmeto.IO {
 
         public void DeleteWithFolder(FileInfo fi) {
             File.Delete(fi.FullName);
-            var dir = Path.GetDirectoryName(fi.FullName);
-            DeleteFolder(dir);
+            DeleteFolder(Path.GetDirectoryName(fi.FullName));
         }
 
         public FileInfo EnsureFolder(FileInfo fi) {
@@ -53,9 +52,7 @@ namespace Belmeto.IO {
             if(baseName.Length == 0) {
                 throw new ArgumentNullException(nameof(baseName));
             }
-            FileInfo fi = GetFilePath(baseName);
-
-            FileInfo result = GetDistributedFilePathEx(fi);
+            FileInfo result = GetDistributedFilePathEx(GetFilePath(baseName));
             if(createFolder) {
                 EnsureFolder(result);
             }
@@ -108,16 +105,16 @@ namespace Belmeto.IO {
         }
 
         private FileInfo GetDistributedFilePathEx(FileInfo filePath) {
-            var filenameWithoutPath = filePath.DirectoryName;
-            var baseNameJoined = filePath.Name;
+            var directoryName = filePath.DirectoryName;
+            var fileName = filePath.Name;
 
-            return string.IsNullOrEmpty(baseNameJoined)
+            return string.IsNullOrEmpty(fileName)
                 ? throw new ArgumentNullException("baseName")
-                : baseNameJoined.Length >= 3 && filenameWithoutPath != null
-                        ? new FileInfo(Path.Combine(filenameWithoutPath,
-                            baseNameJoined.Substring(0, 1),
-                            baseNameJoined.Substring(1, 1),
-                            baseNameJoined.Substring(2)))
+                : fileName.Length >= 3 && directoryName != null
+                        ? new FileInfo(Path.Combine(directoryName,
+                            fileName.Substring(0, 1),
+                            fileName.Substring(1, 1),
+                            fileName.Substring(2)))
                         : filePath;
         }
     }
