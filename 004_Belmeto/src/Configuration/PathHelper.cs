@@ -60,9 +60,7 @@ namespace Belmeto.Configuration
 
 		public static string GetExeDir()
 		{
-			var executablePath = GetExePath();
-
-			return Path.GetDirectoryName(executablePath);
+			return Path.GetDirectoryName(GetExePath());
 		}
 
 		public static string GetExePath()

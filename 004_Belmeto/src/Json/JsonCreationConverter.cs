@@ -13,8 +13,7 @@ namespace Belmeto.Json
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            JsonToken readerTokenType = reader.TokenType;
-            if (readerTokenType == JsonToken.Null)
+            if (reader.TokenType == JsonToken.Null)
             {
                 return null;
             }

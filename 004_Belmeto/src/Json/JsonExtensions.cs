@@ -29,8 +29,7 @@ namespace Belmeto.Json
                             // Moves from the property name on to its value before deserialising.
                             jsonTextReader.Read();
                             var serializer = new JsonSerializer();
-                            var result = serializer.Deserialize<T>(jsonTextReader);
-                            return result;
+                            return serializer.Deserialize<T>(jsonTextReader);
                         }
                     }
                 }
