@@ -258,10 +258,10 @@ namespace Belmeto.Data
             Type propertyType = property.PropertyType;
             // GetOrdinal throws when the column is missing, so the warning below is not reached in
             // that case.
-            int i = row.GetOrdinal(name);
-            if (i < 0)
+            int ordinal = row.GetOrdinal(name);
+            if (ordinal < 0)
             {
-                Global.Log.Warn($"Column not found! {name} ({i})");
+                Global.Log.Warn($"Column not found! {name} ({ordinal})");
             }
 
             object columnValue;
@@ -269,15 +269,15 @@ namespace Belmeto.Data
             // not match these properties.
             if (propertyType == typeof(SqlXml))
             {
-                columnValue = row.GetSqlXml(i);
+                columnValue = row.GetSqlXml(ordinal);
             }
             else if (propertyType == typeof(SqlBinary))
             {
-                columnValue = row.GetSqlBinary(i);
+                columnValue = row.GetSqlBinary(ordinal);
             }
             else
             {
-                columnValue = row.GetValue(i);
+                columnValue = row.GetValue(ordinal);
             }
 
             var columnType = columnValue.GetType();

@@ -115,10 +115,10 @@ namespace Belmeto.Data.Tree
 
       foreach(TreeItem<T> child in treeItem.Children)
       {
-        TreeItem<T> treeItem1 = Filter(child, predicate);
-        if(treeItem1 != null)
+        TreeItem<T> filteredChild = Filter(child, predicate);
+        if(filteredChild != null)
         {
-          result.Add(treeItem1);
+          result.Add(filteredChild);
         }
       }
       return result;
@@ -143,9 +143,9 @@ namespace Belmeto.Data.Tree
                                  Parent = parent
                                };
       List<TreeItem<T>> children = Children.ToArray().ToList();
-      foreach(TreeItem<T> treeItem1 in children)
+      foreach(TreeItem<T> child in children)
       {
-        treeItem1.Clone(treeItem);
+        child.Clone(treeItem);
       }
       return treeItem;
     }

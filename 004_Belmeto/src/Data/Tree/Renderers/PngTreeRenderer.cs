@@ -109,7 +109,7 @@ namespace Belmeto.Data.Tree.Renderers
       }
     }
 
-    private void CalculateSizes(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer1,
+    private void CalculateSizes(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer,
                                 object sender,
                                 IconizedTreeItemArgs<T> e)
     {
@@ -170,7 +170,7 @@ namespace Belmeto.Data.Tree.Renderers
       }
     }
 
-    private void RenderItems(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer1, object sender, IconizedTreeItemArgs<T> e)
+    private void RenderItems(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer, object sender, IconizedTreeItemArgs<T> e)
     {
       Font font = e.Font ?? DefaultFont;
       Image icon = NProps.TreeItemIcon.GetValue(e.TreeItem) ?? e.Image;
@@ -250,7 +250,7 @@ namespace Belmeto.Data.Tree.Renderers
       }
     }
 
-    private void SetUp1(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer1)
+    private void SetUp1(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer)
     {
       Result = null;
       Bitmap = new Bitmap(10, 10, PixelFormat.Format32bppPArgb);
@@ -266,7 +266,7 @@ namespace Belmeto.Data.Tree.Renderers
       _textSizeCache = new Dictionary<int, Size>();
     }
 
-    private void SetUp3(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer1)
+    private void SetUp3(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer)
     {
       // The scratch bitmap is swapped for one sized to the measured width and height; a zero size
       // makes Bitmap throw.
@@ -325,16 +325,16 @@ namespace Belmeto.Data.Tree.Renderers
       }
     }
 
-    private void TearDown1(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer1)
+    private void TearDown1(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer)
     {
     }
 
-    private void TearDown3(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer1)
+    private void TearDown3(LayerRunner<IconizedTreeItemArgs<T>>.Layer layer)
     {
       Graphics.Flush();
       try
       {
-        if(layer1.Success)
+        if(layer.Success)
         {
           // Only a successful pass stores PNG output; the bitmap is always released afterwards.
           MemoryStream ms = new MemoryStream();
