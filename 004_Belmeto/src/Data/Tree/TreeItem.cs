@@ -248,8 +248,7 @@ namespace Belmeto.Data.Tree
 
     protected void Add(T entry)
     {
-      TreeItem<T> item = new TreeItem<T>(entry);
-      Add(item);
+      Add(new TreeItem<T>(entry));
     }
 
     /// <summary>

@@ -37,8 +37,7 @@ namespace Belmeto.Data.Tree
     public TreeRoot<T> ConvertToTreeRoot()
     {
       TreeRoot<T> root = new TreeRoot<T>();
-      List<TreeItem<T>> treeItems = ToLinear();
-      treeItems.ForEach(ti => new TreeItem<T>(ti.Item){Parent = root});
+      ToLinear().ForEach(ti => new TreeItem<T>(ti.Item){Parent = root});
       return root;
     }
 

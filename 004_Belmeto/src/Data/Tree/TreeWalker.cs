@@ -101,8 +101,7 @@ namespace Belmeto.Data.Tree
       ITreeItem[] treeItems = roots.Cast<ITreeItem>().ToArray();
       for(int i = 0; i < treeItems.Length; i++)
       {
-        ITreeItem treeItem = treeItems[i];
-        HandleItem(treeItem, indent, i);
+        HandleItem(treeItems[i], indent, i);
       }
     }
 
@@ -130,10 +129,9 @@ namespace Belmeto.Data.Tree
 
     private TreeInfo GetRootInfo()
     {
-      TreeInfo[] roots = RootInfos;
       // Sums counts and keeps the largest indent across all roots; Aggregate throws when there are
       // no roots.
-      return roots?.Aggregate((a, b) => new TreeInfo(a.Count + b.Count, Math.Max(a.MaxIndent, b.MaxIndent)));
+      return RootInfos?.Aggregate((a, b) => new TreeInfo(a.Count + b.Count, Math.Max(a.MaxIndent, b.MaxIndent)));
     }
 
     private TreeInfo[] GetRootInfos()
@@ -169,8 +167,7 @@ namespace Belmeto.Data.Tree
     protected override void OnItemFound(TreeItemFoundEventArgs e)
     {
       base.OnItemFound(e);
-      TreeItemFoundEventArgs<T> e2 = new TreeItemFoundEventArgs<T>(e);
-      OnItemFound(e2);
+      OnItemFound(new TreeItemFoundEventArgs<T>(e));
     }
 
     protected virtual void OnItemFound(TreeItemFoundEventArgs<T> e)

@@ -117,8 +117,7 @@ namespace Belmeto.Net.Headers
             headerLines = FixHeaderLines(headerLines);
             foreach (string headerLine in headerLines)
             {
-                HeaderField field = HeaderField.Parse(headerLine);
-                result.Add(field);
+                result.Add(HeaderField.Parse(headerLine));
             }
             return new ParseResult(result, raw.ToString(), headerLines) { IsEof = isEof, EndLine = endLine };
         }
