@@ -52,7 +52,7 @@ namespace Belmeto.Data.Charts
 			this.Data = data;
 		}
 
-		public System.Uri BaseUri { get; set; } = new System.Uri("https://chart.googleapis.com/chart");
+		public Uri BaseUri { get; set; } = new Uri("https://chart.googleapis.com/chart");
 
 		public IChartData Data { get; }
 
