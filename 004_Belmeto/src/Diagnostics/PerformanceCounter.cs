@@ -14,7 +14,7 @@ namespace Belmeto.Diagnostics
             QueryPerformanceFrequency(out Frequency);
             FrequencyD = Frequency;
 
-            TimeSpanTickScale = FrequencyD / 10000000;
+            TimeSpanTickScale = FrequencyD / TimeSpan.TicksPerSecond;
         }
 
         public PerformanceCounter(string name)
