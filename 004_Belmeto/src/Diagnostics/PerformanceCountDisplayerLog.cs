@@ -26,17 +26,17 @@ namespace Belmeto.Diagnostics
             foreach (var key in items.Keys)
             {
                 var counter = items[key];
-                var proc = string.Empty;
+                var stats = string.Empty;
                 // Min, max and average are shown only for counters with more than one sample. Max
                 // and Min are TimeSpans formatted with default formatting.
                 if (counter.Count > 1)
                 {
-                    proc = $" Max: {counter.Max}, Min: {counter.Min}, Average: {counter.Avgerage:c}";
+                    stats = $" Max: {counter.Max}, Min: {counter.Min}, Average: {counter.Avgerage:c}";
                 }
 
                 var mics = Microsec ? $"{counter.Microseconds,15:N0}μs " : string.Empty;
                 _log.Debug(
-                    $"  {key,40} = {mics}{counter.Elapsed:c} [{counter.Count,8:N0}]{proc}");
+                    $"  {key,40} = {mics}{counter.Elapsed:c} [{counter.Count,8:N0}]{stats}");
             }
         }
 

@@ -27,10 +27,10 @@ namespace Belmeto.Log4Net
         }
 
         /// <summary>
-        /// Masks with '*' the text after each match of search in reference until a char in c; s
-        /// must be at least as long as reference.
+        /// Masks with '*' the text after each match of search in reference until a char in
+        /// stopChars; masked must be at least as long as reference.
         /// </summary>
-        private static void AsterixValue(string reference, StringBuilder s, string search, char[] c)
+        private static void AsterixValue(string reference, StringBuilder masked, string search, char[] stopChars)
         {
             int i = 0;
             int refLen = reference.Length;
@@ -45,11 +45,11 @@ namespace Belmeto.Log4Net
                 i += search.Length;
                 while (i < refLen)
                 {
-                    if (c.Contains(s[i]))
+                    if (stopChars.Contains(masked[i]))
                     {
                         break;
                     }
-                    s[i] = '*';
+                    masked[i] = '*';
                     ++i;
                 }
             }

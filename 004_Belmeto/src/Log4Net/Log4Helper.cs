@@ -189,10 +189,10 @@ namespace Belmeto.Log4Net
         /// log4net filters and mappings must be activated before use; this allows activating them
         /// inline.
         /// </summary>
-        private static T Activate<T>(T obj) where T : IOptionHandler
+        private static T Activate<T>(T optionHandler) where T : IOptionHandler
         {
-            obj.ActivateOptions();
-            return obj;
+            optionHandler.ActivateOptions();
+            return optionHandler;
         }
 
         public class FileAppenderSettings
