@@ -69,8 +69,7 @@ namespace Belmeto.Diagnostics
         {
             if (mode == DebugMode.Auto)
             {
-                var methodNamespace = method.DeclaringType.Namespace;
-                return GetSetting(methodNamespace, mode, fieldPrefix);
+                return GetSetting(method.DeclaringType.Namespace, mode, fieldPrefix);
             }
             return mode;
         }

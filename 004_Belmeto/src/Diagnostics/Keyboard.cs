@@ -12,8 +12,7 @@ namespace Belmeto.Diagnostics
     {
         public Keyboard()
         {
-            var th = new Thread(ThreadProc) { IsBackground = true };
-            th.Start();
+            new Thread(ThreadProc) { IsBackground = true }.Start();
         }
 
         public ManualResetEvent AvailableEvent { get; } = new ManualResetEvent(false);

@@ -19,9 +19,8 @@ namespace Belmeto.Diagnostics
         /// </summary>
         public void Show(Dictionary<string, PerformanceCounter> items)
         {
-            var freq = PerformanceCounter.Frequency;
             _log.Debug(
-                $"Total (PC): {TimeSpan.FromTicks(items.Values.Sum(pc => pc.Elapsed.Ticks)):c} (Freq:{freq})");
+                $"Total (PC): {TimeSpan.FromTicks(items.Values.Sum(pc => pc.Elapsed.Ticks)):c} (Freq:{PerformanceCounter.Frequency})");
 
             foreach (var key in items.Keys)
             {

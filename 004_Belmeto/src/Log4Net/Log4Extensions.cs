@@ -21,8 +21,7 @@ namespace Belmeto.Log4Net
         {
             if (message != null)
             {
-                string text = SensitiveData.Remove(message.ToString());
-                log.Debug(text, exception);
+                log.Debug(SensitiveData.Remove(message.ToString()), exception);
             }
         }
 

@@ -113,12 +113,11 @@ namespace Belmeto.Log4Net
         {
             // "%-9threadnum" uses ThreadNumPatternConverter, registered below under that name.
             var olayout = new PatternLayout("%5level %d{HH:mm:ss.fff} [%-9threadnum] %20.20logger{1} - %message%newline");
-            var conv = new ConverterInfo
+            olayout.AddConverter(new ConverterInfo
             {
                 Type = typeof(ThreadNumPatternConverter),
                 Name = "threadnum"
-            };
-            olayout.AddConverter(conv);
+            });
             olayout.ActivateOptions();
             return olayout;
         }
