@@ -113,12 +113,11 @@ namespace Belmeto.Log4Net
         {
             // "%-9threadnum" uses ThreadNumPatternConverter, registered below under that name.
             var olayout = new PatternLayout("%5level %d{HH:mm:ss.fff} [%-9threadnum] %20.20logger{1} - %message%newline");
-            var conv = new ConverterInfo
+            olayout.AddConverter(new ConverterInfo
             {
                 Type = typeof(ThreadNumPatternConverter),
                 Name = "threadnum"
-            };
-            olayout.AddConverter(conv);
+            });
             olayout.ActivateOptions();
             return olayout;
         }
@@ -189,10 +188,10 @@ namespace Belmeto.Log4Net
         /// log4net filters and mappings must be activated before use; this allows activating them
         /// inline.
         /// </summary>
-        private static T Activate<T>(T obj) where T : IOptionHandler
+        private static T Activate<T>(T optionHandler) where T : IOptionHandler
         {
-            obj.ActivateOptions();
-            return obj;
+            optionHandler.ActivateOptions();
+            return optionHandler;
         }
 
         public class FileAppenderSettings
