@@ -106,7 +106,7 @@ namespace Belmeto.Sys.Security {
             string txt = JsonConvert.SerializeObject(
                 new { User = "morwen", Data = new { SecretKeyBase32, Identity, qrCodeLink } });
 
-            CreateProperty(qrCodeImage, 0x9286, txt);
+            CreateProperty(qrCodeImage, (int)NPropertyTag.ExifUserComment, txt);
             return qrCodeImage;
         }
 
@@ -156,9 +156,9 @@ namespace Belmeto.Sys.Security {
         #region Internal Methods
 
         internal string GetTOTPCode(DateTime onDate) {
-            long timestamp = onDate.ToJavaMilliseconds() / 1000L / (long)30;
+            long timestamp = onDate.ToJavaMilliseconds() / 1000L / 30;
             return
-                TOTP.CalculateOneTimePassword(
+                CalculateOneTimePassword(
                     SecretKeyBytes,
                     timestamp);
         }
@@ -204,8 +204,7 @@ namespace Belmeto.Sys.Security {
                     RegexOptions.Compiled);
             const string replace = "$1 ";
 
-            string secret = r.Replace(raw.ToLowerInvariant(), replace);
-            return secret;
+            return r.Replace(raw.ToLowerInvariant(), replace);
         }
 
         private void CreateProperty(Bitmap bitmap,
@@ -235,13 +234,13 @@ namespace Belmeto.Sys.Security {
                 targetSize.Height / 2 - overlaySize.Height / 2;
 
             using Graphics g = Graphics.FromImage(target);
-            g.DrawImage(Overlay, new Point((int)x, (int)y));
+            g.DrawImage(Overlay, new Point(x, y));
             g.Save();
         }
 
         private string GetTOTPCode() {
             long timestamp =
-                DateTime.MinValue.CurrentTimeMillis() / 1000L / (long)30;
+                DateTime.MinValue.CurrentTimeMillis() / 1000L / 30;
 
             return
                 CalculateOneTimePassword(
@@ -255,7 +254,7 @@ namespace Belmeto.Sys.Security {
             SecretKeyBytes = Base32.FromBase32String(normalizedKey);
             SecretKeyHex = BitConverter.ToString(SecretKeyBytes)
                 .Replace("-", string.Empty);
-            SecretKeyBase32 = TOTP.FormatSecretString(SecretKeyBytes);
+            SecretKeyBase32 = FormatSecretString(SecretKeyBytes);
         }
 
         #endregion

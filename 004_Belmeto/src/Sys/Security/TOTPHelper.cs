@@ -96,8 +96,8 @@ namespace Belmeto.Sys.Security {
             key = key.NormalizeTOTPKey();
             // The file name uses the first 7 hex characters of the key's hash, so the raw key
             // never appears on disk.
-            string k = Utilities.ComputeSHA256(key).Substring(0, 7);
-            var res = new FileInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.Create), "ZaldaTor", $"{k}.totp"));
+            string hashPrefix = Utilities.ComputeSHA256(key).Substring(0, 7);
+            var res = new FileInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.Create), "ZaldaTor", $"{hashPrefix}.totp"));
             if (res.Directory != null && !res.Directory.Exists)
             {
                 Directory.CreateDirectory(res.Directory.FullName);
@@ -113,10 +113,8 @@ namespace Belmeto.Sys.Security {
                 return false;
             }
 
-            var t = new TOTP(_key);
-            var c = t.GetTOTPCode(CacheDate);
-            var res = c.Equals(code,StringComparison.Ordinal);
-            return res;
+            var todayCode = new TOTP(_key).GetTOTPCode(CacheDate);
+            return todayCode.Equals(code,StringComparison.Ordinal);
         } 
     }
 
@@ -129,8 +127,8 @@ namespace Belmeto.Sys.Security {
         public static bool IsActive(TOTPInfoEx info) {
             var res = TOTPMemCache.IsActive(info);
             if (!res) {
-                var c = new TOTPCache(info.Key);
-                res = c.IsActive(info.AllowDayCache);
+                var cache = new TOTPCache(info.Key);
+                res = cache.IsActive(info.AllowDayCache);
             }
 
             return res;
@@ -139,11 +137,11 @@ namespace Belmeto.Sys.Security {
         public static void SetActive(TOTPInfoEx info, bool isActive) {
             TOTPMemCache.SetActive(info, isActive);
             if (info.AllowDayCache) {
-                var c = new TOTPCache(info.Key);
+                var cache = new TOTPCache(info.Key);
                 if (isActive) {
-                    c.Write();
+                    cache.Write();
                 } else {
-                    c.Discard();
+                    cache.Discard();
                 }
             }
         }
@@ -167,8 +165,7 @@ namespace Belmeto.Sys.Security {
         /// </summary>
         public static string NormalizeTOTPKey(this string key)
         {
-            var res = key?.ToLower().Replace(" ", string.Empty).Trim();
-            return res;
+            return key?.ToLower().Replace(" ", string.Empty).Trim();
         }
     }
 
@@ -226,8 +223,7 @@ namespace Belmeto.Sys.Security {
         }
 
         public bool CheckAllowed() {
-            var res = CheckAllowed(Info.UIMode);
-            return res;
+            return CheckAllowed(Info.UIMode);
         }
 
         /// <summary>
@@ -264,8 +260,7 @@ namespace Belmeto.Sys.Security {
 
         public bool CheckValid(string code)
         {
-            var res = new TOTPCache(Info.Key).CheckValidNow(code);
-            return res;
+            return new TOTPCache(Info.Key).CheckValidNow(code);
         }
 
         /// <summary>
