@@ -32,10 +32,10 @@ namespace Belmeto.Threading
             // throwing threadProc still frees its slot and counts as finished.
             using (var semaphore = new Semaphore(maxConcurrentThreads, maxConcurrentThreads))
             {
-                var itemCount = list.Count();
                 var remaining = list.Count();
+                var itemCount = list.Count();
 
-                foreach (var obj in list)
+                foreach (var item in list)
                 {
                     // WaitOne with no timeout blocks the caller here until a running thread frees a
                     // slot.
@@ -58,12 +58,12 @@ namespace Belmeto.Threading
 
                                 // The last thread to finish, whether it succeeded or threw, signals
                                 // the event.
-                                if (Interlocked.Decrement(ref itemCount) == 0)
+                                if (Interlocked.Decrement(ref remaining) == 0)
                                     finished.Set();
                             }
                         });
 
-                        thread.Start(obj);
+                        thread.Start(item);
                     }
                     else
                     {
@@ -72,7 +72,7 @@ namespace Belmeto.Threading
                 }
 
                 // With no items no thread ever sets the event, so waiting must be skipped.
-                if (remaining > 0)
+                if (itemCount > 0)
                     finished.WaitOne();
             }
         }

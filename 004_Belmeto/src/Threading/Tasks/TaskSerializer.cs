@@ -126,11 +126,11 @@ namespace Belmeto.Threading.Tasks
         /// Runs after every action whether it succeeded or faulted, so one failure does not stop
         /// the chain unless ClearQueueOnException empties the queue.
         /// </summary>
-        private void HandleNext(Task obj)
+        private void HandleNext(Task task)
         {
             lock (this)
             {
-                if (obj.IsFaulted && ClearQueueOnException)
+                if (task.IsFaulted && ClearQueueOnException)
                     while (_actionQueue.TryTake(out _)) { }
 
                 if (_actionQueue.Any())
