@@ -28,7 +28,7 @@ namespace Belmeto.Threading.Tasks
 
         public static ParallelThreadPoolTaskScheduler ThreadPoolScheduler => threadPoolScheduler.Value;
 
-        public TaskScheduler Scheduler => UseThreadPool ? ThreadPoolScheduler : (TaskScheduler)DedicatedThreadsScheduler;
+        public TaskScheduler Scheduler => UseThreadPool ? ThreadPoolScheduler : DedicatedThreadsScheduler;
 
         public bool UseForeGroundThreads
         {
