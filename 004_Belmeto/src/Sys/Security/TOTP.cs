@@ -1,285 +1,260 @@
+using Belmeto;
+using Belmeto.Imaging;
+using QRCoder;
+using Belmeto.Text;
+using Newtonsoft.Json;
+using log4net;
 using System;
-using System.Collections.Concurrent;
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Belmeto.Sys.Security {
     /// <summary>
-    /// Per-key unlock state. It has a process-wide memory entry plus a file whose code is derived
-    /// from today's date, so the file stops validating after midnight.
+    /// TOTP
     /// </summary>
-    internal class TOTPCache
-    {
-        private readonly string _key;
+    public class TOTP {
+        #region Fields
 
-        /// <summary>
-        /// All file errors are swallowed here, so File or FileCode may remain null.
-        /// </summary>
-        public TOTPCache(string key)  {
-            _key = key.NormalizeTOTPKey();
-            try  {
-                File = KeyCacheFile(_key);
-                if (File.Exists)
-                    FileCode = System.IO.File.ReadAllText(File.FullName);
-            }
-            catch (Exception) {
-                // ignored
-            }
+        private static readonly ILog Log =
+            LogManager.GetLogger(
+                nameof(TOTP));
+
+        private string? _secretKey;
+
+        #endregion
+
+        #region Constructors
+
+        public TOTP(): this(null) {
         }
 
-        public DateTime Created { get; } = DateTime.Now;
+        public NAnchorStyles OverlayPosition { get; set; } = NAnchorStyles.Right;
 
-        public FileInfo File { get; }
+        public int PixelsPerModule { get; set; } = 8;
 
-        public string FileCode { get; }
-
-        private static DateTime CacheDate => DateTime.Today;
-
-        public bool CheckValidNow(string code)
-        {
-            var res = new TOTP(_key).IsValid(code);
-            if (res)
-            {
-                // A Lazy of true is used only as a presence marker; only ContainsKey is ever
-                // checked.
-                Cache.TryAdd(_key, new Lazy<bool>(() => true));
-            }
-
-            return res;
+        public TOTP(string secretKey) {
+            SecretKey = secretKey ?? GetRandomSecretKey();
         }
 
-        public void Discard() {
-            FileInfo file = KeyCacheFile(_key);
-            if (file.Exists)
-                System.IO.File.Delete(file.FullName);
-            Lazy<bool> lazyValue;
-            Cache.TryRemove(_key, out lazyValue);
-        }
+        #endregion
 
-        /// <summary>
-        /// The memory cache wins. Otherwise the file code is accepted only if it equals today's
-        /// code, and a stale file is deleted. Any error counts as inactive.
-        /// </summary>
-        public bool IsActive(bool allowDayCache) {
-            try {
-                if (Cache.ContainsKey(_key))
-                    return true;
-                if (allowDayCache)
-                    if (!string.IsNullOrWhiteSpace(FileCode)) {
-                        if (IsValid(FileCode)) {
-                            Cache.TryAdd(_key, new Lazy<bool>(() => true));
-                            return true;
-                        }
-                        System.IO.File.Delete(File.FullName);
-                    }
-                return false;
-            }
-            catch (Exception) {
-                // ignored
-                return false;
-            }
-        }
+        #region Public Properties
 
-        public void Write(string code) {
-            System.IO.File.WriteAllText(KeyCacheFile(_key).FullName, code);
-        }
-        public void Write()
-        {
-            // The code is generated for today's date, matching what IsValid compares against.
-            string code = new TOTP(_key).GetTOTPCode(CacheDate);
-            System.IO.File.WriteAllText(KeyCacheFile(_key).FullName, code);
-        }
+        public string Code => GetTOTPCode();
 
-        protected static ConcurrentDictionary<string, Lazy<bool>> Cache = new ConcurrentDictionary<string, Lazy<bool>>();
+        public string Identity { get; set; }
 
-        private static FileInfo KeyCacheFile(string key)
-        {
-            key = key.NormalizeTOTPKey();
-            // The file name uses the first 7 hex characters of the key's hash, so the raw key
-            // never appears on disk.
-            string k = Utilities.ComputeSHA256(key).Substring(0, 7);
-            var res = new FileInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.Create), "ZaldaTor", $"{k}.totp"));
-            if (res.Directory != null && !res.Directory.Exists)
-            {
-                Directory.CreateDirectory(res.Directory.FullName);
-            }
+        public Bitmap? Overlay { get; set; }
 
-            return res;
-        }
-
-        private bool IsValid(string code)
-        {
-            if (string.IsNullOrWhiteSpace(code))
-            {
-                return false;
-            }
-
-            var t = new TOTP(_key);
-            var c = t.GetTOTPCode(CacheDate);
-            var res = c.Equals(code,StringComparison.Ordinal);
-            return res;
-        } 
-    }
-
-    internal class TOTPCacheHelper
-    {
-        /// <summary>
-        /// The in-memory check comes first, and the file cache is consulted only when that check
-        /// fails.
-        /// </summary>
-        public static bool IsActive(TOTPInfoEx info) {
-            var res = TOTPMemCache.IsActive(info);
-            if (!res) {
-                var c = new TOTPCache(info.Key);
-                res = c.IsActive(info.AllowDayCache);
-            }
-
-            return res;
-        }
-
-        public static void SetActive(TOTPInfoEx info, bool isActive) {
-            TOTPMemCache.SetActive(info, isActive);
-            if (info.AllowDayCache) {
-                var c = new TOTPCache(info.Key);
-                if (isActive) {
-                    c.Write();
-                } else {
-                    c.Discard();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Writes the combined state back into the memory cache, so a file-based activation is not
-        /// reread next time.
-        /// </summary>
-        internal static bool HandleCaches(TOTPInfoEx info) {
-            info.IsActive = IsActive(info);
-            TOTPMemCache.SetActive(info, info.IsActive);
-            return info.IsActive;
-        }
-    }
-
-    internal static class TOTPExtensions
-    {
-        /// <summary>
-        /// Keys are compared case- and space-insensitively. Example: "AB CD" becomes "abcd". A null
-        /// key stays null.
-        /// </summary>
-        public static string NormalizeTOTPKey(this string key)
-        {
-            var res = key?.ToLower().Replace(" ", string.Empty).Trim();
-            return res;
-        }
-    }
-
-    public class TOTPHelper : ITOTPHelper {
-        private static ITOTPHelper _default;
-        private TOTPInfoEx _info;
-
-        public TOTPHelper(TOTPInfoEx info, Func<TOTPInfoEx, bool> uiFunc) {
-            if (info == null) {
-                throw new ArgumentNullException("info");
-            }
-            Info = info;
-
-            UIFunc = uiFunc;
-        }
-
-        /// <summary>
-        /// Throws until Assign has been called, instead of returning null.
-        /// </summary>
-        public static ITOTPHelper Default {
-            get {
-                if (_default == null) {
-                    throw new System.Configuration.ConfigurationErrorsException($"{nameof(TOTPHelper)}.{nameof(Default)} is not set!");
-                }
-
-                return _default;
-            }
-
-            private set {
-                if (value == null) {
-                    throw new ArgumentNullException(nameof(value));
-                }
-
-                _default = value;
-            }
-        }
-
-        public TOTPInfoEx Info {
-            get { return _info; }
+        public string SecretKey {
+            get => _secretKey!;
             set {
-                if (value == null) {
-                    throw new ArgumentNullException(nameof(value));
-                }
-                _info = value;
+                _secretKey = value;
+                SecretKeyChanged();
             }
         }
 
-        public Func<TOTPInfoEx, bool> UIFunc { get; set; }
+        public string SecretKeyBase32 { get; private set; }
 
-        #region Methods
+        public byte[] SecretKeyBytes { get; private set; }
 
-        public static void Assign(TOTPInfoEx info, Func<TOTPInfoEx, bool> uiFunc) {
-            var helper = new TOTPHelper(info, uiFunc);
-            Assign(helper);
-        }
+        public string SecretKeyHex { get; private set; }
 
-        public bool CheckAllowed() {
-            var res = CheckAllowed(Info.UIMode);
-            return res;
-        }
+        #endregion
 
-        /// <summary>
-        /// The requested mode is applied only for the duration of this call; the finally block
-        /// restores the previous mode even when an exception is thrown.
-        /// </summary>
-        public bool CheckAllowed(TOTPUIMode ui) {
-            if (Info == null) {
-                throw new ArgumentNullException("Info");
-            }
+        #region Public Methods
 
-            var oldMode = Info.UIMode;
-            try {
-                Info.UIMode = ui;
-                TOTPCacheHelper.HandleCaches(Info);
-                if (Info.UIMode == TOTPUIMode.None)
-                    return Info.IsActive;
-                // Forced mode always runs the UI, even when already active.
-                if (Info.UIMode != TOTPUIMode.Forced && Info.IsActive) {
-                    return true;
-                }
-                if (UIFunc == null) {
-                    return false;
-                }
+        public static string GetRandomSecretKey() {
+            using (RandomNumberGenerator crypto = RandomNumberGenerator.Create()) {
+                byte[] bytes = new byte[20];
+                crypto.GetBytes(bytes);
 
-                var res = UIFunc(Info);
-                TOTPCacheHelper.SetActive(Info, res);
-                return res;
-            }
-            finally {
-                Info.UIMode = oldMode;
+                return FormatSecretString(bytes);
             }
         }
 
-        public bool CheckValid(string code)
+        public Bitmap GetQRCodeBitmap() {
+            QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            string qrCodeLink = GetQRLink();
+            var qrCodeData = qrGenerator.CreateQrCode(
+                qrCodeLink,
+                QRCodeGenerator.ECCLevel.H,
+                false);
+
+            Bitmap qrCodeImage = new QRCode(qrCodeData).GetGraphic(
+                PixelsPerModule,
+                Color.Black,
+                Color.White,
+                true);
+
+            DrawOverlay(qrCodeImage);
+
+            // libgdiplus (Mono) refuses property items on a bitmap drawn in memory but takes them on a
+            // decoded one, so the image passes through PNG once; the stream stays open with the bitmap.
+            var png = new MemoryStream();
+            qrCodeImage.Save(png, ImageFormat.Png);
+            qrCodeImage.Dispose();
+            qrCodeImage = new Bitmap(png);
+
+            string txt = JsonConvert.SerializeObject(
+                new { User = "morwen", Data = new { SecretKeyBase32, Identity, qrCodeLink } });
+
+            CreateProperty(qrCodeImage, (int)NPropertyTag.ExifUserComment, txt);
+            return qrCodeImage;
+        }
+
+        public string GetQRCodeUrl() {
+            string qrLink = GetQRLink();
+            string urlencodedChl = Uri.EscapeDataString(qrLink);
+
+            return
+                $"https://www.google.com/chart?chs=200x200&chld=M|0&cht=qr&chl={urlencodedChl}";
+        }
+
+        public string GetQRLink() {
+            string accountTitleUrlEncoded =
+                Uri.EscapeDataString(Identity);
+
+            return
+                $"otpauth://totp/{accountTitleUrlEncoded}?secret={SecretKeyBase32.Replace(" ", string.Empty)}";
+        }
+
+        public bool IsValid(string totp) {
+            return Code.Equals(
+                totp,
+                StringComparison.InvariantCulture);
+        }
+
+        public string SaveQRCode(ImageFormat imageFormat) {
+            var filenameToCreate = Path.GetTempFileName();
+            var newFilename = filenameToCreate + (ImagingHelper.GetDefaultFilenameExtension(imageFormat) ?? string.Empty);
+            Log.Debug(newFilename);
+            File.Move(filenameToCreate, newFilename);
+            SaveQRCode(imageFormat, newFilename);
+            return newFilename;
+        }
+
+        public void SaveQRCode(ImageFormat imageFormat, string targetFilename) {
+            using (Bitmap newMap = GetQRCodeBitmap()) {
+                newMap.Save(targetFilename, imageFormat);
+            }
+        }
+
+        public override string ToString() {
+            return Code;
+        }
+
+        #endregion
+
+        #region Internal Methods
+
+        internal string GetTOTPCode(DateTime onDate) {
+            long timestamp = onDate.ToJavaMilliseconds() / 1000L / 30;
+            return
+                CalculateOneTimePassword(
+                    SecretKeyBytes,
+                    timestamp);
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        private static string CalculateOneTimePassword(
+            string secretHex,
+            string timestampHex) {
+            byte[] secret = secretHex.HexToByteArray();
+            long timestamp = timestampHex.HexToLong();
+
+            return CalculateOneTimePassword(secret, timestamp);
+        }
+
+        private static string CalculateOneTimePassword(
+            byte[] secret,
+            long timestamp) {
+            byte[] data = BitConverter.GetBytes(timestamp).Reverse().ToArray();
+            byte[] hash;
+            using (var hmac = new HMACSHA1(secret)) {
+                hash = hmac.ComputeHash(data);
+            }
+
+            int offset = hash.Last() & 0x0F;
+
+            int binary =
+                ((hash[offset] & 0x7F) << 24) | ((hash[offset + 1] & 0xFF) << 16)
+                                              | ((hash[offset + 2] & 0xFF) << 8)
+                                              | (hash[offset + 3] & 0xFF);
+
+            return (binary % 1000000).ToString().PadLeft(6, '0');
+        }
+
+        private static string FormatSecretString(byte[] bytes) {
+            string raw = Base32.ToBase32String(bytes);
+
+            Regex r =
+                new Regex(
+                    "(.{4})(?=.{4})",
+                    RegexOptions.Compiled);
+            const string replace = "$1 ";
+
+            return r.Replace(raw.ToLowerInvariant(), replace);
+        }
+
+        private void CreateProperty(Bitmap bitmap,
+            int id,
+            string data)
         {
-            var res = new TOTPCache(Info.Key).CheckValidNow(code);
-            return res;
+            PropertyItem pi = NPropertyItem.Create((NPropertyTag)id,
+                NPropertyItem.PropertyTypes.ASCII,
+                data);
+            bitmap.SetPropertyItem(pi);
         }
 
-        /// <summary>
-        /// Checks caches only and never shows the UI.
-        /// </summary>
-        public bool IsAllowed() {
-            return CheckAllowed(TOTPUIMode.None);
-        }
-
-        private static void Assign(TOTPHelper totpHelper) {
-            if (totpHelper == null) {
-                throw new ArgumentNullException(nameof(totpHelper));
+        private void DrawOverlay(Bitmap target) {
+            if(Overlay == null) {
+                return;
             }
-            Default = totpHelper;
+            int padding = 4 * PixelsPerModule;
+            Size targetSize = target.Size;
+            Size overlaySize = Overlay.Size;
+
+            var x = OverlayPosition.HasFlag(NAnchorStyles.Left) ? padding :
+                OverlayPosition.HasFlag(NAnchorStyles.Right) ? targetSize.Width - padding - overlaySize.Width :
+                targetSize.Width / 2 - overlaySize.Width / 2;
+
+            var y = OverlayPosition.HasFlag(NAnchorStyles.Top) ? padding :
+                OverlayPosition.HasFlag(NAnchorStyles.Bottom) ? targetSize.Height - padding - overlaySize.Height :
+                targetSize.Height / 2 - overlaySize.Height / 2;
+
+            using Graphics g = Graphics.FromImage(target);
+            g.DrawImage(Overlay, new Point(x, y));
+            g.Save();
+        }
+
+        private string GetTOTPCode() {
+            long timestamp =
+                DateTime.MinValue.CurrentTimeMillis() / 1000L / 30;
+
+            return
+                CalculateOneTimePassword(
+                    SecretKeyBytes,
+                    timestamp);
+        }
+
+        private void SecretKeyChanged() {
+            string normalizedKey = SecretKey.Replace(" ", string.Empty)
+                .ToUpperInvariant();
+            SecretKeyBytes = Base32.FromBase32String(normalizedKey);
+            SecretKeyHex = BitConverter.ToString(SecretKeyBytes)
+                .Replace("-", string.Empty);
+            SecretKeyBase32 = FormatSecretString(SecretKeyBytes);
         }
 
         #endregion
