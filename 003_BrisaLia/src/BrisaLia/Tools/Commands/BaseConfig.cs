@@ -72,8 +72,8 @@ namespace BrisaLia.Tools.Commands
 		#region Methods
 
 		/// <summary>
-		/// Resolves the key in priority order: command-line key path, config key path, command-line
-		/// key name, config key name, then the only key in the store. Sets RSAKeyPair.Default as a
+		/// Resolves the key in priority order: command-line key name, command-line key path, config
+		/// key path, config key name, then the only key in the store. Sets RSAKeyPair.Default as a
 		/// side effect.
 		/// </summary>
 		public void HandleKeyNameValidation(IKeyNameOption target)
