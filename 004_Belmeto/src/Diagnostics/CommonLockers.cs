@@ -3,7 +3,7 @@ using System;
 namespace Belmeto.Diagnostics
 {
     /// <summary>
-    /// Shared lock object for console output; nothing in these files takes it.
+    /// Shared lock object for console output, taken by ColoredConsole and LockColoredConsoleAppender.
     /// </summary>
     internal class CommonLockers
     {
